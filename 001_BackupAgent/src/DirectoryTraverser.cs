@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.ServiceProcess;
+using System.Security.Principal;
+using System.Diagnostics.Eventing;
+using System.Xml.Serialization;
+using Microsoft.Win32;
+using Campari.Software.Core;
+using Kjs.AppLife.Update.Controller;
+using System.Windows.Forms;
+using System.IO.Compression;
+using Rebex;
+using Rebex.Net;
+using Rebex.Security.Cryptography;
+using BackupAgent;
+using AlphaVSS.Common;
+
+namespace BackupAgent
+{
+    //TRAVERSER    
+    class DirectoryTraverser
+    {
+        private IDirectoryVisitor visitor;
+        
+        public DirectoryTraverser(IDirectoryVisitor visitor)
+        {
+            this.visitor = visitor;
+        }
+
+        public void Traverse(string path, Logger logger, Settings settings, SftpConnection client, string[] includes, LastRun lastRunObj, int dirEntry, string sourceTree)
+        {
+            DirectoryInfo dirInfo = new DirectoryInfo(sourceTree);
+            Traverse(path, logger, settings, client, includes, lastRunObj, dirEntry, dirInfo);
+        }
+
+        private void Traverse(string dirInfo, Logger logger, Settings settings, SftpConnection client, string[] includes, LastRun lastRunObj, int dirEntry, DirectoryInfo sourceTree)
+        {
+            volumeShadow.checkRunAndEndVSS(logger);
+
+
+            try
+            {
+                DirectoryInfo test = new DirectoryInfo(volumeShadow.mapLocalToVssPath(dirInfo));
+            }
+            catch (Exception e)
+            {
+                return;
+            }
+
+            visitor.EnterDirectory(new DirectoryInfo(dirInfo), logger, settings, client, includes, sourceTree);
+            String[] files = null;
+            try
+            {
+               files = Directory.GetDirectories(volumeShadow.mapLocalToVssPath(dirInfo));  
+            }
+            catch(UnauthorizedAccessException uex)
+            {
+                logger.LogIt("ERROR: " + uex.Message + " (directory)");
+                Util.travError = true;
+                return;
+            }
+            
+            foreach (string file in files)
+            {
+                string path = volumeShadow.mapVssToLocalPath(file);
+               
+                  volumeShadow.checkRunAndEndVSS(logger);
+
+                //Detect reparse points and exclude them
+                DirectoryInfo dir1 = new DirectoryInfo(volumeShadow.mapLocalToVssPath(file));
+                if ((dir1.Attributes & FileAttributes.ReparsePoint) != FileAttributes.ReparsePoint)
+                {                              
+                    Traverse(path, logger, settings, client, includes, lastRunObj, dirEntry, sourceTree);                    
+                      volumeShadow.checkRunAndEndVSS(logger);
+                }
+            }
+            String[] files2 = null;
+            
+            try
+            {
+                files2 = Directory.GetFiles(volumeShadow.mapLocalToVssPath(dirInfo));
+            }
+            catch(UnauthorizedAccessException uex)
+            {
+                logger.LogIt("ERROR: " + uex.Message + " (file)");
+                Util.travError = true;
+                return;
+            }
+
+            foreach (string file in files2)
+            {
+                try
+                {
+                    FileInfo info = new FileInfo(file);
+                    
+                    if ((info.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
+                    {
+                        continue;
+                    }
+                }
+                catch
+                {
+                    continue;
+                }
+                try
+                {
+                      volumeShadow.checkRunAndEndVSS(logger);
+                    string vssFilePath = volumeShadow.mapVssToLocalPath(file);                   
+                    visitor.VisitFile(new FileInfo(vssFilePath), logger, settings, client, includes, sourceTree);   
+                                        
+                }
+                catch (Exception e)
+                {
+                    lastRunObj.AreaDisplay(dirEntry, settings.SourceDir[dirEntry], "ERROR: Some files could not be processed, see log");
+                }
+            }            
+        }
+
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.ServiceProcess;
+using System.Security.Principal;
+using System.Diagnostics.Eventing;
+using System.Xml.Serialization;
+using Microsoft.Win32;
+using Campari.Software.Core;
+using Kjs.AppLife.Update.Controller;
+using System.Windows.Forms;
+using System.IO.Compression;
+using Rebex;
+using Rebex.Net;
+using Rebex.Security.Cryptography;
+using BackupAgent;
+using AlphaVSS.Common;
+
+namespace BackupAgent
+{
+    class FileCounter
+    {
+        private int count;
+        private int excluded;
+
+        public int Count
+        {
+            get { return count; }
+        }
+
+        public int Excluded
+        {
+            get { return excluded; }
+        }
+
+        public FileCounter()
+        {
+            count = 0;
+            excluded = 0;
+        }
+
+        public void CountFiles(string dirInfo, bool inExcludedDir, string[] includes, Logger logger)
+        {
+            String[] files = null;
+            
+            volumeShadow.checkRunAndEndVSS(logger);
+             
+            try
+            {
+                files = Directory.GetDirectories(dirInfo);
+            }
+            catch (UnauthorizedAccessException uex)
+            {
+                logger.LogIt("ERROR: " + uex.Message);
+                Util.countError = true;
+                return;
+            }
+
+             
+            volumeShadow.checkRunAndEndVSS(logger);
+            foreach (string file in files)
+            {
+                 volumeShadow.checkRunAndEndVSS(logger);
+                //Detect reparse points and exclude them
+                DirectoryInfo dir1 = new DirectoryInfo(file);
+                if ((dir1.Attributes & FileAttributes.ReparsePoint) != FileAttributes.ReparsePoint)
+                {
+                    CountFiles(file, false, includes, logger);
+                }
+            }
+
+            
+            volumeShadow.checkRunAndEndVSS(logger);
+
+            String[] files2 = null;
+            
+            try
+            {
+                files2 = Directory.GetFiles(dirInfo);
+            }
+            catch (UnauthorizedAccessException uex)
+            {
+                logger.LogIt("ERROR: " + uex.Message);
+                Util.countError = true;
+                return;
+            }
+
+            foreach (string file in files2)
+            {
+                count++;
+
+               
+                volumeShadow.checkRunAndEndVSS(logger);
+                try
+                {
+                    FileInfo info = new FileInfo(file);
+
+                    if ((info.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint)
+                    {
+                        continue;
+                    }
+                }
+                catch
+                {
+                    logger.LogIt("Excluding bad filename: " + file, Logger.LogOutput.LogOnly);
+                    excluded++;
+                }
+
+                
+                volumeShadow.checkRunAndEndVSS(logger);
+
+                try
+                {
+                    //Also count excludes
+                    if (Util.ExcludedFile(new FileInfo(file), includes))
+                    {
+                        excluded++;
+                    }
+                }
+                catch { }
+            }
+        }
+
+    }
+}

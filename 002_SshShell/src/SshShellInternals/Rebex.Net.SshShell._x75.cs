@@ -1,0 +1,12 @@
+namespace SshShellInternals
+{
+    internal enum LogArea
+    {
+        
+        Info,
+        
+        Command,
+        
+        Response,
+    }
+}

@@ -1,0 +1,15 @@
+namespace wWGvS
+{
+	internal class SshChannelShell : Rebex.TerminalEmulation.Shell
+	{
+		internal SshChannelShell(Rebex.Net.Ssh owner, Rebex.Net.SshChannel channel, Rebex.TerminalEmulation.ShellChannelOptions options)
+            : base(new cGiNLU(owner, channel, options))
+		{
+		}
+
+		internal void DetectWellKnownShell()
+		{
+			this.DetectKnownShell();
+		}
+	}
+}
