@@ -128,23 +128,23 @@ namespace SshShellInternals
         public override int Send(byte[] buffer, int offset, int count)
         {
             int res = this._channel.Send(buffer, offset, count);
-            this._ssh.Log(Rebex.LogLevel.Info, SshShellInternals.LogArea.Info, "Sent {0} bytes of data.", res);
-            this._ssh.Log(Rebex.LogLevel.Debug, SshShellInternals.LogArea.Info, "Sent data: ", buffer, offset, res);
+            this._ssh.WriteLog(Rebex.LogLevel.Info, SshShellInternals.LogArea.Info, "Sent {0} bytes of data.", res);
+            this._ssh.WriteLog(Rebex.LogLevel.Debug, SshShellInternals.LogArea.Info, "Sent data: ", buffer, offset, res);
             return res;
         }
         
         public override int Receive(byte[] buffer, int offset, int count)
         {
             int res = this._channel.Receive(buffer, offset, count);
-            this._ssh.Log(Rebex.LogLevel.Info, SshShellInternals.LogArea.Info, "Received {0} bytes of data.", res);
-            this._ssh.Log(Rebex.LogLevel.Debug, SshShellInternals.LogArea.Info, "Received data: ", buffer, offset, res);
+            this._ssh.WriteLog(Rebex.LogLevel.Info, SshShellInternals.LogArea.Info, "Received {0} bytes of data.", res);
+            this._ssh.WriteLog(Rebex.LogLevel.Debug, SshShellInternals.LogArea.Info, "Received data: ", buffer, offset, res);
             return res;
         }
         
         public override void SetTerminalSize(int width, int height)
         {
             this._channel.SetTerminalSize(width, height);
-            this._ssh.Log(Rebex.LogLevel.Info, SshShellInternals.LogArea.Info, "Set terminal size to {0}x{1}.", width, height);
+            this._ssh.WriteLog(Rebex.LogLevel.Info, SshShellInternals.LogArea.Info, "Set terminal size to {0}x{1}.", width, height);
         }
         
         public override void SendBreak(int breakLength)
@@ -460,7 +460,7 @@ namespace Rebex.TerminalEmulation
         
         public void Connect()
         {
-            if (this._ssh.IsConnected)
+            if (this._ssh.IsBound)
             {
                 throw new Rebex.Net.SshException("Already connected to the server.");
             }
@@ -481,7 +481,7 @@ namespace Rebex.TerminalEmulation
             bool connected = false;
             try
             {
-                this._ssh.Connect(serverHost, this._serverPort, this._serverParameters, this._userName, this._userPassword, this._userPrivateKey);
+                this._ssh.CombinedLogin(serverHost, this._serverPort, this._serverParameters, this._userName, this._userPassword, this._userPrivateKey);
                 connected = true;
             }
             finally
@@ -497,7 +497,7 @@ namespace Rebex.TerminalEmulation
         
         public System.IAsyncResult BeginConnect(System.AsyncCallback callback, object state)
         {
-            if (this._ssh.IsConnected)
+            if (this._ssh.IsBound)
             {
                 throw new Rebex.Net.SshException("Already connected to the server.");
             }
@@ -515,7 +515,7 @@ namespace Rebex.TerminalEmulation
             {
                 throw new Rebex.Net.SshException("Port is out of range of valid values.");
             }
-            return this._ssh.BeginConnect(serverHost, this._serverPort, this._serverParameters, this._userName, this._userPassword, this._userPrivateKey, callback, state);
+            return this._ssh.BeginConnectLogin(serverHost, this._serverPort, this._serverParameters, this._userName, this._userPassword, this._userPrivateKey, callback, state);
         }
         
         public void EndConnect(System.IAsyncResult asyncResult)
@@ -540,7 +540,7 @@ namespace Rebex.TerminalEmulation
         public void Disconnect()
         {
             base.Unbind();
-            if (this._ssh.IsConnected)
+            if (this._ssh.IsBound)
             {
                 this._ssh.Disconnect();
                 this.OnDisconnected(System.EventArgs.Empty);

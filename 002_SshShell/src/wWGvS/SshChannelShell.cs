@@ -3,7 +3,7 @@ namespace wWGvS
 	internal class SshChannelShell : Rebex.TerminalEmulation.Shell
 	{
 		internal SshChannelShell(Rebex.Net.Ssh owner, Rebex.Net.SshChannel channel, Rebex.TerminalEmulation.ShellChannelOptions options)
-            : base(new cGiNLU(owner, channel, options))
+            : base(new SshShellInternals.SshShellChannel(owner, channel, options))
 		{
 		}
 

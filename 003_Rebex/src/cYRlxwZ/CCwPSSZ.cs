@@ -287,7 +287,7 @@ namespace cYRlxwZ
 				FontStyle style;
 				int fore = this._foreIndex;
 				int back = this._backIndex;
-				this._options.BjNQYR(this._palette, this._italic, this._underline, this._intensity == CbfEIqZ.Bold, ref fore, ref back, out style);
+				this._options.GetConsoleColors(this._palette, this._italic, this._underline, this._intensity == CbfEIqZ.Bold, ref fore, ref back, out style);
 				return this._palette.GetColor(back);
 			}
 		}
@@ -1779,7 +1779,7 @@ namespace cYRlxwZ
 							}
 
 							// back line wraps
-							if (this._cursor.Y <= 0 || !this._options.CIkjKTZ)
+							if (this._cursor.Y <= 0 || !this._options.BackspaceWrap)
 								continue;
 
 							// invalidate the rest of current line
@@ -1813,10 +1813,10 @@ namespace cYRlxwZ
 							this._cursor.X = (this._cursor.X | 7) + 1;
 							if (this._cursor.X >= this._width)
 							{
-								if (this._options.ANtOTXZ)
+								if (this._options.AutoWrap)
 								{
 									// new line past the edge; old way: use new line to show tab on the end of line
-									if (this._cursor.X > this._width || this._options.corwdsZ)
+									if (this._cursor.X > this._width || this._options.DosWrap)
 										NewLine(ch, hideCursor, ref invalW1, ref invalW2);
 									continue;
 								}
@@ -1863,10 +1863,10 @@ namespace cYRlxwZ
 						this._cursor.X++;
 						if (this._cursor.X >= _width)
 						{
-							if (this._options.ANtOTXZ)
+							if (this._options.AutoWrap)
 							{
 								// old way: use new line to show tab on the end of line
-								newLine = this._cursor.X > this._width || this._options.corwdsZ;
+								newLine = this._cursor.X > this._width || this._options.DosWrap;
 								break;
 							}
 							this._cursor.X = this._width - 1;
@@ -1952,7 +1952,7 @@ namespace cYRlxwZ
 					int foreground = 0;
 					int background = 0;
 					FontStyle style;
-					this._options.BjNQYR(this._palette, false, ConsoleUnderline.None, false, ref foreground, ref background, out style);
+					this._options.GetConsoleColors(this._palette, false, ConsoleUnderline.None, false, ref foreground, ref background, out style);
 					if (background < 16)
 					{
 						if (this._brushes[background] == null)
@@ -2083,7 +2083,7 @@ namespace cYRlxwZ
 							}
 							else
 							{
-								this._options.BjNQYR(this._palette, current.Italic, current.Underline, current.Bold, ref foreColor, ref backColor, out style);
+								this._options.GetConsoleColors(this._palette, current.Italic, current.Underline, current.Bold, ref foreColor, ref backColor, out style);
 							}
 
 							bool cursor = false;
@@ -2584,7 +2584,7 @@ namespace cYRlxwZ
 						break;
 
 					default:
-						throw wWGvS.CFNjYx.CqgYAsZ("buffer", buffer, "Argument is out of range of valid values.");
+						throw ExceptionHelper.ArgumentOutOfRange("buffer", buffer, "Argument is out of range of valid values.");
 				}
 
 				_cursorVisibleOriginal = _cursorVisible;
@@ -2632,7 +2632,7 @@ namespace cYRlxwZ
 							break;
 
 						default:
-							throw wWGvS.CFNjYx.CqgYAsZ("format", format, "Unknown capture format.");
+							throw ExceptionHelper.ArgumentOutOfRange("format", format, "Unknown capture format.");
 					}
 				}
 				finally

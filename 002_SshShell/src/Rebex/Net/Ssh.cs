@@ -104,7 +104,7 @@ namespace Rebex.Net
 			ResetState();
 		}
 
-		internal void WriteLog(LogLevel level, wWGvS.AhrUZIZ area, string message, byte[] data, int offset, int count)
+		internal void WriteLog(LogLevel level, SshShellInternals.LogArea area, string message, byte[] data, int offset, int count)
 		{
 			if (LogWriter != null && LogWriter.Level <= level)
 			{
@@ -112,7 +112,7 @@ namespace Rebex.Net
 			}
 		}
 
-		internal void WriteLog(LogLevel level, wWGvS.AhrUZIZ area, string format, params object[] args)
+		internal void WriteLog(LogLevel level, SshShellInternals.LogArea area, string format, params object[] args)
 		{
 			if (LogWriter != null && LogWriter.Level <= level)
 			{
@@ -174,7 +174,7 @@ namespace Rebex.Net
 			if (_ownsSession)
 			{
 				try { if (_session != null) _session.Close(); }
-				catch (Exception ex) { WriteLog(LogLevel.Error, wWGvS.AhrUZIZ.Info, ("Error while shutting down the SSH session: {0}"), (ex)); }
+				catch (Exception ex) { WriteLog(LogLevel.Error, SshShellInternals.LogArea.Info, ("Error while shutting down the SSH session: {0}"), (ex)); }
 			}
 
 			// reset the state to defaults
@@ -197,7 +197,7 @@ namespace Rebex.Net
 		{
 			if (LogWriter != null)
 			{
-				WriteLog(LogLevel.Error, wWGvS.AhrUZIZ.Info, ex.ToString());
+				WriteLog(LogLevel.Error, SshShellInternals.LogArea.Info, ex.ToString());
 			}
 
 			if (_disposed && !(ex is System.ObjectDisposedException))
@@ -250,14 +250,14 @@ namespace Rebex.Net
 			if (args == null)
 				args = new object[1];
 
-			wWGvS.cLikxD result = new wWGvS.cLikxD(
+			SshShell.Async.AsyncMethodResult result = new SshShell.Async.AsyncMethodResult(
 				this,
 				methodInfo,
 				asyncCallback,
 				asyncState,
 				args);
 
-			result.BulhMnZ();
+			result.Start();
 
 			return result;
 		}
@@ -265,7 +265,7 @@ namespace Rebex.Net
 		// end an async operation
 		private object EndAsync(IAsyncResult asyncResult, MethodBase expectedMethod)
 		{
-			wWGvS.cLikxD result = asyncResult as wWGvS.cLikxD;
+			SshShell.Async.AsyncMethodResult result = asyncResult as SshShell.Async.AsyncMethodResult;
 
 			MethodInfo asyncMethod = expectedMethod as MethodInfo;
 
@@ -278,7 +278,7 @@ namespace Rebex.Net
 						expectedMethod.Name), ("asyncResult"));
 			}
 
-			object obj = result.BpGzSOZ(this, asyncMethod);
+			object obj = result.End(this, asyncMethod);
 
 			Exception ex = obj as Exception;
 
@@ -370,7 +370,7 @@ namespace Rebex.Net
 
 			if (serverPort < 1 || serverPort > 65535)
 			{
-				throw wWGvS.CFNjYx.CqgYAsZ("serverPort", serverPort, "Port is out of range of valid values.");
+				throw ExceptionHelper.ArgumentOutOfRange("serverPort", serverPort, "Port is out of range of valid values.");
 			}
 
 			try
@@ -392,10 +392,10 @@ namespace Rebex.Net
 				if (socketFactory == null)
 					socketFactory = new Proxy();
 
-				WriteLog(LogLevel.Info, wWGvS.AhrUZIZ.Info, ("Connecting to {0}:{1} using {2} {3}."), (serverName), (serverPort), (Name), (base.GetType().Assembly.GetName().Version));
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Connecting to {0}:{1} using {2} {3}."), (serverName), (serverPort), (Name), (base.GetType().Assembly.GetName().Version));
 				if (_factory != null)
 				{
-					WriteLog(LogLevel.Info, wWGvS.AhrUZIZ.Info, ("Using proxy {0}."), (_factory));
+					WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Using proxy {0}."), (_factory));
 				}
 
 				// create and connect underlaying socket
@@ -413,7 +413,7 @@ namespace Rebex.Net
 				if (LogWriter != null)
 				{
 					// decorate log preffixing session object signature
-					session.LogWriter = new cfDEPv.bPzJACZ(LogWriter, GetType(), InstanceId, null);
+					session.LogWriter = new SshShell.Logging.PrefixLogWriter(LogWriter, GetType(), InstanceId, null);
 				}
 				session.Timeout = _timeout;
 
@@ -428,9 +428,9 @@ namespace Rebex.Net
 				this.ServerPort = serverPort;
 
 				// log some basic information about the negotiation result
-				WriteLog(LogLevel.Info, wWGvS.AhrUZIZ.Info, ("Server: {0}"), (session.ServerIdentification));
-				WriteLog(LogLevel.Info, wWGvS.AhrUZIZ.Info, ("Fingerprint: {0}"), (session.Fingerprint));
-				WriteLog(LogLevel.Info, wWGvS.AhrUZIZ.Info, ("Cipher info: {0}"), (session.Cipher));
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Server: {0}"), (session.ServerIdentification));
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Fingerprint: {0}"), (session.Fingerprint));
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Cipher info: {0}"), (session.Cipher));
 			}
 			catch (SocketException ex)
 			{
@@ -832,7 +832,7 @@ namespace Rebex.Net
 					break;
 
 				default:
-					throw wWGvS.CFNjYx.CqgYAsZ("mode", mode, "Argument is out of range of valid values.");
+					throw ExceptionHelper.ArgumentOutOfRange("mode", mode, "Argument is out of range of valid values.");
 			}
 
 			try
@@ -976,7 +976,7 @@ namespace Rebex.Net
 					(ShellChannelOptions.PseudoTerminalRequested) |
 					(ShellChannelOptions.ExtendedData));
 
-				return new wWGvS.cGiNLU(this, channel, channelOptions, options);
+				return new SshShellInternals.SshShellChannel(this, channel, channelOptions, options);
 			}
 			catch (SocketException ex)
 			{
@@ -1259,7 +1259,7 @@ namespace Rebex.Net
 			{
 				if (value < -1)
 				{
-					throw wWGvS.CFNjYx.CqgYAsZ("value", value, "Timeout is out of range of valid values.");
+					throw ExceptionHelper.ArgumentOutOfRange("value", value, "Timeout is out of range of valid values.");
 				}
 
 				if (value < 1)

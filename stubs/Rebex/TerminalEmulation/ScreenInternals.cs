@@ -1,0 +1,137 @@
+// Stand-in for the terminal library's internal screen types that cYRlxwZ.CCwPSSZ derives from and uses (buffering, buffers, attributes, brush, device-context settings).
+using System;
+using System.Drawing;
+using System.IO;
+using Rebex.TerminalEmulation;
+
+namespace cYRlxwZ
+{
+    /// <summary>
+    /// A terminal screen as VirtualTerminal and TerminalControl use it; CCwPSSZ overrides and calls nothing of it
+    /// and implements these members with its own public ones.
+    /// </summary>
+    internal interface bEktWr
+    {
+        void AguntyZ(TerminalOptions options);
+        void bNVhrT(AQWjGGZ mode);
+        void biAeXvZ();
+        void ByklbC(string text);
+        void DaDvz(Graphics g, TerminalFont font, int x, int y, int width, int height);
+        void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, bBvoEXZ buffer);
+        void czwXoOZ();
+    }
+
+    /// <summary>
+    /// Buffering mode of a locked screen; CCwPSSZ takes -1 as unlocked and compares levels 1 and 2 by number
+    /// (1: cursor drawn at the end, 2 and up: the changed cells found by comparing with the state at locking).
+    /// </summary>
+    internal enum AQWjGGZ
+    {
+        Normal = 0,
+        Auto = 3,
+    }
+
+    /// <summary>
+    /// Screen buffer in use.
+    /// </summary>
+    internal enum AkrgKKZ
+    {
+        Normal,
+        Alternate,
+    }
+
+    /// <summary>
+    /// Screen buffer to capture.
+    /// </summary>
+    internal enum bBvoEXZ
+    {
+        Buffer,
+        BackBuffer,
+    }
+
+    /// <summary>
+    /// Intensity of written characters.
+    /// </summary>
+    internal enum CbfEIqZ
+    {
+        Normal,
+        Bold,
+    }
+
+    /// <summary>
+    /// Blink mode of written characters (no caller sets one).
+    /// </summary>
+    internal enum BHHTRVZ
+    {
+        None,
+    }
+
+    /// <summary>
+    /// A solid brush of one palette color.
+    /// </summary>
+    internal sealed class BUPnemZ : IDisposable
+    {
+        internal readonly SolidBrush Brush;
+
+        public BUPnemZ(Color color)
+        {
+            Brush = new SolidBrush(color);
+        }
+
+        public void Dispose()
+        {
+            Brush.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Settings of the device context being drawn on (this thread's last one), with GDI's values:
+    /// text alignment (TA_RIGHT 2, TA_CENTER 6) and background mode (TRANSPARENT 1, OPAQUE 2).
+    /// TerminalFont draws each character by them.
+    /// </summary>
+    internal static class bkdGQFZ
+    {
+        [ThreadStatic] private static IntPtr _hdc;
+        [ThreadStatic] private static int _align;
+        [ThreadStatic] private static int _mode;
+
+        /// <summary>
+        /// Sets the text alignment of a character in its cell.
+        /// </summary>
+        public static void CHDqSt(IntPtr hdc, int align)
+        {
+            Select(hdc);
+            _align = align;
+        }
+
+        /// <summary>
+        /// Sets the background mode: opaque fills a character's cell before drawing it.
+        /// </summary>
+        public static void BkxQfb(IntPtr hdc, int mode)
+        {
+            Select(hdc);
+            _mode = mode;
+        }
+
+        internal static StringAlignment Alignment(IntPtr hdc)
+        {
+            int align = hdc == _hdc ? _align & 6 : 0;
+            return align == 6 ? StringAlignment.Center : align == 2 ? StringAlignment.Far : StringAlignment.Near;
+        }
+
+        internal static bool Opaque(IntPtr hdc)
+        {
+            return hdc != _hdc || _mode != 1;
+        }
+
+        // GDI's defaults for a device context not set up before: left aligned, opaque
+        private static void Select(IntPtr hdc)
+        {
+            if (hdc == _hdc)
+                return;
+            _hdc = hdc;
+            _align = 0;
+            _mode = 2;
+        }
+    }
+}
