@@ -8,9 +8,7 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Campari.Software.Core;
 using Rebex.Net;
-using Rebex.Net.Sftp;
 using Alphaleonis.Win32.Vss;
 using Kjs.AppLife.Update.Controller;
 namespace BackupAgent

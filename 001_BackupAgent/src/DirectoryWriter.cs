@@ -9,13 +9,10 @@ using System.Security.Principal;
 using System.Diagnostics.Eventing;
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using Campari.Software.Core;
 using Kjs.AppLife.Update.Controller;
 using System.Windows.Forms;
 using System.Runtime.InteropServices.ComTypes;
 using Rebex.Net;
-using Rebex.Security.Cryptography;
-using AlphaVSS.Common;
 
 namespace BackupAgent
 {
@@ -274,7 +271,7 @@ namespace BackupAgent
                 fi.Delete();
             }
 
-            if (settings.TranMethod == Settings.TransferMethod.RSYNC)
+            if (settings.TranMethod == Settings.TransferMethod.DeltaBlocking)
             {
                 string localFile;
                 string tmpFileLoc = "";

@@ -5,15 +5,12 @@ using System.Security.Principal;
 using System.Diagnostics.Eventing;
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using Campari.Software.Core;
 using Kjs.AppLife.Update.Controller;
 using System.Windows.Forms;
 using System.IO.Compression;
 using Rebex;
 using Rebex.Net;
-using Rebex.Security.Cryptography;
 using BackupAgent;
-using AlphaVSS.Common;
 
 namespace BackupAgent
 {

@@ -13,7 +13,6 @@ using Microsoft.Win32;
 
 using Rebex.Net;
 
-using Campari.Software.Core;
 
 using System.Diagnostics;
 using BackupAgent.Resources;
@@ -1813,6 +1812,16 @@ namespace BackupAgent
 
         }
        
+        private void button1_Click_2(object sender, EventArgs e)
+        {
+            bool setupWorked = AutoSetup.ShowBox(settingsFileGlobal);
+            this.Enabled = true;    // AutoSetup disposes itself when done, which under Mono leaves this form disabled
+            if (setupWorked)
+            {
+                SetupGui();
+            }
+        }
+
         private void reset_Click(object sender, EventArgs e)
         {
             if (Reset.ShowBox(settingsFileGlobal))
@@ -2289,6 +2298,16 @@ namespace BackupAgent
 
         private void addStartupEntry(bool addkey)
         {
+            RegistryKey reg = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+            if (addkey)
+            {
+                reg.SetValue("ValroViaAgent", Application.ExecutablePath);
+            }
+            else
+            {
+                reg.DeleteValue("ValroViaAgent", false);
+            }
+            reg.Close();
         }
 
         private bool checkStartupEntry()
@@ -2329,6 +2348,7 @@ namespace BackupAgent
 
         private void toolStripMenuItemStart_Click(object sender, EventArgs e)
         {
+            RunThread();
         }
 
         /// <summary>
@@ -4270,12 +4290,14 @@ namespace BackupAgent
             this.toolStripMenuItem6.Name = "toolStripMenuItem6";
             this.toolStripMenuItem6.Size = new System.Drawing.Size(179, 36);
             this.toolStripMenuItem6.Text = "Copy";
+            this.toolStripMenuItem6.Click += new System.EventHandler(this.toolStripMenuItemCopy_Click);
             // 
             // toolStripMenuItem7
             // 
             this.toolStripMenuItem7.Name = "toolStripMenuItem7";
             this.toolStripMenuItem7.Size = new System.Drawing.Size(179, 36);
             this.toolStripMenuItem7.Text = "Copy All";
+            this.toolStripMenuItem7.Click += new System.EventHandler(this.copyAllToolStripMenuItem_Click);
             // 
             // lblProgress
             // 
@@ -4444,6 +4466,7 @@ namespace BackupAgent
             this.toolStripMenuItemStart.Name = "toolStripMenuItemStart";
             this.toolStripMenuItemStart.Size = new System.Drawing.Size(222, 36);
             this.toolStripMenuItemStart.Text = "Start Backup";
+            this.toolStripMenuItemStart.Click += new System.EventHandler(this.toolStripMenuItemStart_Click);
             // 
             // toolStripMenuStop
             // 

@@ -90,13 +90,14 @@ namespace Rebex.TerminalEmulation
         }
 
         /// <summary>
-        /// Makes a shell's output recognisable without a terminal's prompt: has a POSIX-like shell print a marker
-        /// as its prompt, after this and every later command, and reads up to the first one (a shell that does not
-        /// understand it lets the read time out).
+        /// Makes a shell's output recognisable without a terminal's prompt: has a POSIX-like shell send its errors
+        /// with its output (in order) and print a marker as its prompt, after this and every later command, and reads
+        /// up to the first one (a shell that does not understand it lets the read time out).
         /// </summary>
         protected void DetectKnownShell()
         {
             _prompt = "[" + Guid.NewGuid().ToString("N").Substring(0, 12) + "]$ ";
+            Send("exec 2>&1\n");
             SendPrompt();
             ReadAll();
         }

@@ -65,11 +65,12 @@ namespace Rebex.TerminalEmulation
             Unbind();
         }
 
-        // polls the channel on the UI thread (a Windows Forms timer), so the screen is written and drawn there
+        // polls the channel on the UI thread (a Windows Forms timer), so the screen is written and drawn there;
+        // takes at most 64 chunks a tick, so that endless output leaves the window responsive
         private void OnTimerTick(object sender, EventArgs e)
         {
-            PollResult result;
-            while ((result = _terminal.Process(0)) == PollResult.Data)
+            PollResult result = PollResult.Empty;
+            for (int i = 0; i < 64 && (result = _terminal.Process(0)) == PollResult.Data; i++)
                 Invalidate();
             if (result == PollResult.Closing)
                 OnDisconnected(EventArgs.Empty);
