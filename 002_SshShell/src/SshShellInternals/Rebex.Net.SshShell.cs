@@ -523,7 +523,7 @@ namespace Rebex.TerminalEmulation
             bool connected = false;
             try
             {
-                this._ssh.EndConnect(asyncResult);
+                this._ssh.EndConnectLogin(asyncResult);
                 connected = true;
             }
             finally

@@ -1714,6 +1714,12 @@ namespace Rebex.Net
 				serverName, serverPort, parameters, userName, password, privateKey);
 		}
 
+		// ends async Connect+Login operation
+		internal void EndConnectLogin(IAsyncResult asyncResult)
+		{
+			EndAsync(asyncResult, wWGvS.SshMethods.ConnectLogin);
+		}
+
 		#endregion
 
 		#endregion
