@@ -159,10 +159,10 @@ namespace Rebex.Net
             return _socket.Receive(buffer, offset, count, SocketFlags.None);
         }
 
+        // the session's relay reads this socket and closes it once the connection has ended
         public SocketState GetConnectionState()
         {
-            bool closedByPeer = _socket != null && _socket.Poll(0, SelectMode.SelectRead) && _socket.Available == 0;
-            return _socket != null && _socket.Connected && !closedByPeer ? SocketState.Ok : SocketState.NotConnected;
+            return _socket != null && _socket.Connected ? SocketState.Ok : SocketState.NotConnected;
         }
 
         public void Close()

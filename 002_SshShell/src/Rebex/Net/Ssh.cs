@@ -1056,7 +1056,8 @@ namespace Rebex.Net
 
 			ProxySocket proxySocket = socket as ProxySocket;
 
-			if (proxySocket == null)
+			// Mono sends no empty packet, so the probe below cannot see a dropped connection: ask the socket first
+			if (proxySocket == null || socket.GetConnectionState() != SocketState.Ok)
 			{
 				if (socket.GetConnectionState() != SocketState.Ok)
 				{
