@@ -104,7 +104,7 @@ namespace BackupAgent
             string sourceString = sourceTree.FullName;
             string checkString = dirInfo.FullName;
             string sendString = checkString.Replace(sourceString, "");
-            sendString = Regex.Replace(sendString, @"^\\", "");
+            sendString = Regex.Replace(sendString, @"^[\\/]", "");
 
             bool createDir = true;
 

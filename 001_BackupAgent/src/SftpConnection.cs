@@ -121,7 +121,7 @@ namespace BackupAgent
         public bool BSFileExists2(Settings s,FileInfo fileInfo, DirectoryInfo sourceTree)
         {
             string sourceTreeFullName = sourceTree.FullName;
-            string dir = Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(fileInfo.FullName.Replace(sourceTreeFullName, ""), @"^\\", ""), ":", ""), @"\\$", ""), @"\\", "/");
+            string dir = Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(fileInfo.FullName.Replace(sourceTreeFullName, ""), @"^[\\/]", ""), ":", ""), @"\\$", ""), @"\\", "/");
             return allFiles.ContainsKey(dir);
         }
         public void BSDeleteFile(Settings s,FileInfo fileInfo)
@@ -133,7 +133,7 @@ namespace BackupAgent
         public SftpItem BSGetInfo2(Settings s,FileInfo fileInfo, DirectoryInfo sourceTree)
         {
             string sourceTreeFullName = sourceTree.FullName;
-            string dir = Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(fileInfo.FullName.Replace(sourceTreeFullName,""), @"^\\", ""),":",""), @"\\$", ""), @"\\", "/");
+            string dir = Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(fileInfo.FullName.Replace(sourceTreeFullName,""), @"^[\\/]", ""),":",""), @"\\$", ""), @"\\", "/");
             SftpItem item = null;
             if (allFiles.ContainsKey(dir))
             {

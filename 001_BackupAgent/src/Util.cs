@@ -552,7 +552,7 @@ namespace BackupAgent
 
         public static string[] Subdirs(string path)
         {
-            string[] splitted=path.Split('\\');
+            string[] splitted=path.Split('\\', '/');
             splitted[splitted.Length-1] = "";
             return splitted;
         }
