@@ -224,19 +224,19 @@ namespace BackupAgent
 
                 logger.LogIt("*** Uploading file: " + fileInfo.Name, Logger.LogOutput.LogOnly);
 
+                string filePath = Regex.Replace(Regex.Replace(Regex.Replace(fileInfo.FullName, ":", ""), "\\\\$", ""), @"\\", "/");
+                string remotePath = "/send/" + settings.AgentId + "/" + filePath;
+
                 try
                 {
-                    string filePath = Regex.Replace(Regex.Replace(Regex.Replace(fileInfo.FullName, ":", ""), "\\\\$", ""), @"\\", "/");
-                    string remotePath = "/send/" + settings.AgentId + "/" + filePath;
-
-                    client.PutFile(fileLoc, remotePath);
+                    client.PutFile(fileLoc, remotePath + tmpPartExt);
                 }
                 catch
                 {
                     Thread.Sleep(1000);
                     try
                     {
-                        client.PutFile(fileLoc, fi.Name);
+                        client.PutFile(fileLoc, remotePath + tmpPartExt);
                     }
                     catch (Exception f)
                     {
@@ -247,11 +247,11 @@ namespace BackupAgent
 
                 //rename file to final place
 
-                if (client.FileExists(fileInfo.Name))
+                if (client.FileExists(remotePath))
                 {
                     try
                     {
-                        client.DeleteFile(fileInfo.Name);
+                        client.DeleteFile(remotePath);
                     }
                     catch
                     {
@@ -261,7 +261,7 @@ namespace BackupAgent
 
                 try
                 {
-                    client.Rename(fi.Name, fileInfo.Name);
+                    client.Rename(remotePath + tmpPartExt, remotePath);
                 }
                 catch (Exception f)
                 {
