@@ -259,7 +259,7 @@ namespace BackupAgent
 
             // Get list of log files from System
             DirectoryInfo di = new DirectoryInfo(Util.WorkingDir);
-            FileInfo[] fiary = di.GetFiles("BackupSystems*.log" );
+            FileInfo[] fiary = di.GetFiles("ValroViaAgent.*.log" );
             foreach( FileInfo file in fiary )
             {
                 // 100 million bytes hard limit.
@@ -936,7 +936,7 @@ namespace BackupAgent
             {
                 try
                 {
-                    string autok = (string)Registry.GetValue("HKEY_CURRENT_USER\\Software\\Backup Systems\\Backup Systems Agent", "CURRENTCONFIGNAME", "");
+                    string autok = (string)Registry.GetValue("HKEY_CURRENT_USER\\Software\\ValroVia\\ValroVia Agent", "CURRENTCONFIGNAME", "");
                     logger.LogIt("Auto Setup Key: " + autok, Logger.LogOutput.LogOnly);
                 }
                 catch { }
