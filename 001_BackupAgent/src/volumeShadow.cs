@@ -52,10 +52,12 @@ namespace BackupAgent
             }
         }
 
-        // the backup tick: once the run is told to stop, shadow copies are no longer used
+        // the backup tick: once the run is told to stop, shadow copies are ended and so is the run
         public static void checkRunAndEndVSS(Logger logger)
         {
-            if (Util.stopBackup) vssEnd(logger);
+            if (!Util.stopBackup) return;
+            vssEnd(logger);
+            throw new Exception("Backup stopped");
         }
 
         public static void vssEnd(Logger logger)
