@@ -363,7 +363,7 @@ namespace BackupAgent
                 for (int i = 0; i <= 3; )
                 {
                     volumeShadow.checkRunAndEndVSS(logger);
-                    ExecReturnVal ret1 = Util.DeltaBlockUpload(rsyncExe, rsyncParam, gpgExec.DirectoryName, "KEY_PASSPHRASE_PLACEHOLDER", keyLocation, SftpConnection.ProxyUsername, SftpConnection.ProxyPassword, logger);
+                    ExecReturnVal ret1 = Util.DeltaBlockUpload(rsyncExe, rsyncParam, gpgExec.DirectoryName, "<key-passphrase>", keyLocation, SftpConnection.ProxyUsername, SftpConnection.ProxyPassword, logger);
                     i++;
 
                     if (ret1.ret == 0)

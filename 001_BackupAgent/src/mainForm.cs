@@ -1336,7 +1336,7 @@ namespace BackupAgent
             int keyLength = 1024;
 
             SshPrivateKey key = SshPrivateKey.Generate(algorithm, keyLength);
-            key.Save(Util.keyLoc, "CHANGE_ME_KEY_PASSPHRASE");
+            key.Save(Util.keyLoc, "<key-passphrase>");
             key.SavePublicKey(Util.keyLocPub);
 
             byte[] buffer = key.GetPublicKey();
