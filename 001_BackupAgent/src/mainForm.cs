@@ -1915,6 +1915,7 @@ namespace BackupAgent
             if ((file != null) && (lastRunInfo.Exists))
             {
                 lastRunGlobal = (LastRun)reader.Deserialize(file);
+                file.Close();
             }
 
             lastRunGlobal.resizeArrays();
