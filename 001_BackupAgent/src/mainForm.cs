@@ -1819,6 +1819,7 @@ namespace BackupAgent
             if (setupWorked)
             {
                 SetupGui();
+                Util.settingsChangedButNotSaved = false;
             }
         }
 
