@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Serialization;
 
 namespace BackupAgent.Tests
@@ -37,6 +40,54 @@ namespace BackupAgent.Tests
         public static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        }
+
+        // clicks an enabled control of a window as a user does: its Click event
+        public static void Click(object o, string name)
+        {
+            Control control = Field<Control>(o, name);
+            if (!control.Enabled) throw new InvalidOperationException(name + " is disabled");
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        public static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+        }
+    }
+
+    // Answers the windows the agent opens while this lives: a message box is noted in Shown and closed with Reply;
+    // any other window opened meanwhile is handed to Other at each tick.
+    internal class Dialogs : IDisposable
+    {
+        public readonly List<string> Shown = new List<string>();
+        public DialogResult Reply = DialogResult.Yes;
+        public Action<Form> Other;
+        private readonly HashSet<Form> done = new HashSet<Form>(Application.OpenForms.Cast<Form>());
+        private readonly Timer timer = new Timer { Interval = 100 };
+
+        public Dialogs()
+        {
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !done.Contains(f)).ToList())
+                {
+                    if (f.GetType().Name != "MessageBoxForm")
+                    {
+                        if (Other != null) Other(f);
+                        continue;
+                    }
+                    done.Add(f);
+                    Shown.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
+                    f.DialogResult = Reply;
+                }
+            };
+            timer.Start();
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
         }
     }
 }

@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Rebex.Net;
 
 namespace BackupAgent.Tests
@@ -43,6 +48,51 @@ namespace BackupAgent.Tests
             int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+    }
+
+    // A web server on loopback that the agent's downloads reach as their proxy (WebRequest.DefaultWebProxy):
+    // a GET of a URL in Files is answered with its content, any other with 404.
+    internal class WebFiles : IDisposable
+    {
+        public readonly ConcurrentDictionary<string, byte[]> Files = new ConcurrentDictionary<string, byte[]>();
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly IWebProxy proxyBefore = WebRequest.DefaultWebProxy;
+
+        public WebFiles()
+        {
+            listener.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                while (true)
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    using (Stream stream = client.GetStream())
+                    {
+                        StreamReader reader = new StreamReader(stream);
+                        string url = reader.ReadLine().Split(' ')[1];
+                        while (reader.ReadLine() != "") { }
+                        byte[] body;
+                        string status = Files.TryGetValue(url, out body) ? "200 OK" : "404 Not Found";
+                        body = body ?? new byte[0];
+                        byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                        stream.Write(head, 0, head.Length);
+                        stream.Write(body, 0, body.Length);
+                    }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            WebRequest.DefaultWebProxy = proxyBefore;
         }
     }
 }
