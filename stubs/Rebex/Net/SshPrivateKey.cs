@@ -67,9 +67,9 @@ namespace Rebex.Net
             if (_der == null)
                 throw new InvalidOperationException("Only a generated key can be saved.");
             File.WriteAllText(path, ToPem(password));
-            // OpenSSH uses a private key file only when no one else may read it
+            // OpenSSH uses a private key file only when no one else may read it; a \ in the path is a separator here (MONO_IOMAP)
             if (Environment.OSVersion.Platform == PlatformID.Unix)
-                chmod(path, Convert.ToInt32("600", 8));
+                chmod(path.Replace('\\', '/'), Convert.ToInt32("600", 8));
         }
 
         // one line in OpenSSH's public key format
