@@ -456,10 +456,11 @@ namespace BackupAgent.Tests
                 try
                 {
                     Menu(tray, "Start Backup");
-                    Assert.DoesNotContain("an old line", log.Items.Cast<string>());
                     Thread run = Agent.Field<Thread>(form, "crThread");
                     DateTime end = DateTime.Now.AddMinutes(2);
                     while (run.IsAlive && DateTime.Now < end) Application.DoEvents();
+                    // read once the run has ended: the run adds its lines from its own thread
+                    Assert.DoesNotContain("an old line", log.Items.Cast<string>());
                     Assert.Contains(log.Items.Cast<string>(), l => l.EndsWith("Process started"));
                     Assert.Contains(log.Items.Cast<string>(), l => l.EndsWith("Determining connection to use"));   // a line for the log file only, shown with Full log
                 }
@@ -473,6 +474,8 @@ namespace BackupAgent.Tests
                 Application.DoEvents();
                 Assert.EndsWith("*** User closed application", File.ReadAllLines(Logger.logFile).Last());
                 Assert.True(form.IsDisposed);
+                // hidden before the program ends: Mono's shutdown hangs on a tray icon still shown
+                Assert.False(Agent.Field<NotifyIcon>(form, "notifyIcon1").Visible);
             }
         }
 

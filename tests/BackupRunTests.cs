@@ -197,6 +197,28 @@ namespace BackupAgent.Tests
             Assert.InRange(Util.backOffTill, DateTime.Now.AddMinutes(4), DateTime.Now.AddMinutes(60));
         }
 
+        [Fact]
+        public void StopWhileAFileUploadRunEncryptsEndsGpgAndTheRun()
+        {
+            string dir = Tree("run-crypt");
+            byte[] block = new byte[1000000];
+            new Random().NextBytes(block);
+            using (FileStream big = File.Create(dir + "/big.doc"))
+                for (int i = 0; i < 300; i++) big.Write(block, 0, block.Length);
+            foreach (string f in Directory.GetFiles(Agent.Dir, "big.doc.bstmp.*")) File.Delete(f);
+            string[] before = GpgProcesses();
+            using (mainForm form = Start(NewSettings("run-crypt", Settings.TransferMethod.FileUpload, dir)))
+            {
+                Click(form, "buttonCompleteRun");
+                // Stop once gpg has written a part of big.doc's encrypted copy, as a user would while it encrypts
+                while (Directory.GetFiles(Agent.Dir, "big.doc.bstmp.*").Sum(f => new FileInfo(f).Length) < 90000000 && Agent.Field<Thread>(form, "crThread").IsAlive) { Application.DoEvents(); Thread.Sleep(20); }
+                Click(form, "buttonStop");
+                Run(form, null);
+            }
+            Assert.Contains("*** Process terminated by user", File.ReadAllText(Directory.GetFiles(Agent.Dir, "ValroViaAgent.*.log").Single()));
+            Assert.Empty(GpgProcesses().Except(before));
+        }
+
         // a source tree of office documents (chosen by default) and other types, and no server folders for the agent id
         static string Tree(string agentId)
         {
@@ -274,6 +296,12 @@ namespace BackupAgent.Tests
             string text = Output("gpg", "--homedir " + home + " --batch --quiet --no-permission-warning --pinentry-mode loopback --passphrase \"run test encryption key\" -d " + file);
             Output("gpgconf", "--homedir " + home + " --kill gpg-agent");
             return text;
+        }
+
+        // the running gpg.exe, gpg and gpg-agent processes: pid and arguments
+        static string[] GpgProcesses()
+        {
+            return Output("ps", "-eo pid=,args=").Split('\n').Where(l => l.Contains("gpg") && !l.Contains("<defunct>")).ToArray();
         }
 
         static string Owner(string file)

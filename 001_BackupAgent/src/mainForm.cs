@@ -923,6 +923,7 @@ namespace BackupAgent
 
             System.Threading.Thread.Sleep(1000);
 
+            notifyIcon1.Visible = false;
             Application.Exit();
         }
 
