@@ -140,9 +140,12 @@ namespace BackupAgent.Tests
             {
                 Agent.Field<TextBox>(form, "textBoxServer").Text = "backup.issue4.test";
                 Agent.Field<TextBox>(form, "textBoxUser").Text = "issue4user";
+                Agent.Field<TextBox>(form, "textBoxFrequency").Text = "";
+                Agent.Click(form, "buttonSave");
                 Agent.Field<TextBox>(form, "textBoxFrequency").Text = "75";
                 Agent.Click(form, "buttonSave");
-                Assert.Equal(new[] { "Are you sure? The server authentication information cannot be changed once set.", "Settings saved." }, dialogs.Shown);
+                Assert.Equal(new[] { "The Backup Frequency (mins) field must be filled in.",
+                    "Are you sure? The server authentication information cannot be changed once set.", "Settings saved." }, dialogs.Shown);
             }
             using (mainForm form = Agent.Start())
             {
@@ -281,7 +284,10 @@ namespace BackupAgent.Tests
             using (mainForm form = Agent.Start())
             using (Dialogs dialogs = new Dialogs())
             {
-                web.Files["http://www.fabrikam.example/laptop-autoconf/ISSUE4CUST"] = Xml(Saved("issue4-auto", "/var"));
+                Settings auto = Saved("issue4-auto", "/var");
+                auto.ConfigName = "ISSUE4CUST";
+                auto.UNCPathCopyKey = "/tmp";
+                web.Files["https://www.fabrikam.example/laptop-autoconf/ISSUE4CUST"] = Xml(auto);
                 dialogs.Other = f =>
                 {
                     if (!(f is AutoSetup) || !Agent.Field<Button>(f, "button1").Enabled) return;
@@ -293,6 +299,12 @@ namespace BackupAgent.Tests
                 Assert.Equal("issue4-auto", Agent.Field<TextBox>(form, "textBoxAgentID").Text);
                 Assert.False(Util.settingsChangedButNotSaved);
                 Assert.Equal("/var", Agent.LoadSettings().SourceDir[0]);
+
+                // a later Save keeps the configuration's name and key share
+                Agent.Click(form, "buttonSave");
+                Assert.Equal(new[] { "Settings saved." }, dialogs.Shown);
+                Assert.Equal("ISSUE4CUST", Agent.LoadSettings().ConfigName);
+                Assert.Equal("/tmp", Agent.LoadSettings().UNCPathCopyKey);
             }
         }
 
@@ -338,7 +350,7 @@ namespace BackupAgent.Tests
             {
                 using (WebFiles web = new WebFiles())
                 {
-                    web.Files["http://www.vendor.example/laptop-autoconf/ISSUE4UNATTENDED"] = Xml(next);
+                    web.Files["https://www.vendor.example/laptop-autoconf/ISSUE4UNATTENDED"] = Xml(next);
                     using (Agent.Start()) { }
                 }
                 Assert.Equal(3, Agent.LoadSettings().ConfigVersion);
@@ -368,7 +380,7 @@ namespace BackupAgent.Tests
             {
                 using (WebFiles web = new WebFiles())
                 {
-                    string url = "http://www.vendor.example/laptop-autoconf/ISSUE4UNATTENDED";
+                    string url = "https://www.vendor.example/laptop-autoconf/ISSUE4UNATTENDED";
                     Settings older = Saved("issue4-v2", "/tmp");
                     older.ConfigVersion = 2;
                     web.Files[url] = Xml(older);

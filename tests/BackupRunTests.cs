@@ -73,8 +73,11 @@ namespace BackupAgent.Tests
             Directory.CreateDirectory("/partial-transfers/run-db/left-over");
             Output("chmod", "-R 777 /partial-transfers/run-db");
             int socks = Count("/var/log/backup-socks.log", "new dynamic-tcpip");
+            File.Delete(Agent.Dir + "/known_hosts");
             using (mainForm form = Start(s))
                 Run(form);
+            // rsync's ssh checks the server's host key and keeps it for the next runs
+            Assert.Contains("found", Output("ssh-keygen", "-F [127.0.0.1]:2222 -f " + Agent.Dir + "/known_hosts"));
             Assert.Equal(new[] { "a.doc", "sub/c.xls", "sub/deep/d.docx" }, RemoteFiles(remote));
             Assert.Equal("doc a\n", File.ReadAllText(remote + "/a.doc"));
             Assert.Equal("laptops", Owner(remote + "/a.doc"));
@@ -217,6 +220,9 @@ namespace BackupAgent.Tests
             }
             Assert.Contains("*** Process terminated by user", File.ReadAllText(Directory.GetFiles(Agent.Dir, "ValroViaAgent.*.log").Single()));
             Assert.Empty(GpgProcesses().Except(before));
+            // the part that gpg wrote is neither uploaded nor left behind
+            Assert.DoesNotContain(RemoteFiles("/send/run-crypt" + dir), f => f.StartsWith("big.doc"));
+            Assert.Empty(Directory.GetFiles(Agent.Dir, "big.doc.bstmp.*"));
         }
 
         // a source tree of office documents (chosen by default) and other types, and no server folders for the agent id

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -71,6 +72,17 @@ namespace BackupAgent.Tests
                 VirtualTerminal terminal = ssh.StartVirtualTerminal(new TerminalOptions { TerminalName = "vt220" }, 100, 30);
                 terminal.SendToServer("echo \"$TERM $(stty size)\"\n");
                 WaitFor(() => { terminal.Process(100); return terminal.ScreenText.Contains("\nvt220 30 100"); });
+
+                // lines scrolled off the screen are kept whole in its history
+                terminal.SendToServer("for i in $(seq 40); do echo x; done; echo end-$((6*7))\n");
+                WaitFor(() => { terminal.Process(100); return terminal.ScreenText.Contains("\nend-42"); });
+                object screen = typeof(VirtualTerminal).GetProperty("Screen", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(terminal);
+                MethodInfo capture = screen.GetType().GetMethod("CeZLgNZ");
+                using (MemoryStream text = new MemoryStream())
+                {
+                    capture.Invoke(screen, new object[] { text, TerminalCaptureFormat.Text, TerminalCaptureOptions.SaveHistory, null, Enum.ToObject(capture.GetParameters()[4].ParameterType, 0) });
+                    Assert.Equal(40, System.Text.Encoding.UTF8.GetString(text.ToArray()).Split('\n').Count(l => l.TrimEnd() == "x"));
+                }
                 terminal.Dispose();
             }
         }
@@ -193,6 +205,10 @@ namespace BackupAgent.Tests
             ssh.Connect(TestServer.Host, 22, null);
             Assert.Throws<InvalidOperationException>(() => ssh.RunCommand("true"));
             Assert.Throws<InvalidOperationException>(() => ssh.Connect(TestServer.Host, 22, null));
+            // a refused second Connect or Login leaves the session working
+            ssh.Login(TestServer.User, TestServer.Password);
+            Assert.Throws<InvalidOperationException>(() => ssh.Login(TestServer.User, TestServer.Password));
+            Assert.Equal("kept\n", ssh.RunCommand("echo kept"));
             ssh.Dispose();
             Assert.Throws<ObjectDisposedException>(() => ssh.GetConnectionState());
 
@@ -203,6 +219,17 @@ namespace BackupAgent.Tests
                 control.ServerPort = 65536;
                 Assert.Equal("Port is out of range of valid values.", Assert.Throws<SshException>(() => control.BeginConnect(null, null)).Message);
             }
+        }
+
+        [Fact]
+        public void AClonedTerminalOptionsChangesApartFromItsOriginal()
+        {
+            TerminalOptions options = new TerminalOptions();
+            options.SetColorIndex(SchemeColorName.Foreground, 3);
+            TerminalOptions clone = options.Clone();
+            clone.SetColorIndex(SchemeColorName.Foreground, 5);
+            Assert.Equal(3, options.GetColorIndex(SchemeColorName.Foreground));
+            Assert.Equal(5, clone.GetColorIndex(SchemeColorName.Foreground));
         }
 
         // ssh -D: a SOCKS proxy on the port, logged in to the local server with a key of its own

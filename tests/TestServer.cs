@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Rebex.Net;
@@ -52,18 +55,35 @@ namespace BackupAgent.Tests
     }
 
     // A web server on loopback that the agent's downloads reach as their proxy (WebRequest.DefaultWebProxy):
-    // a GET of a URL in Files is answered with its content, any other with 404.
+    // a GET of a URL in Files is answered with its content, any other with 404. An https URL is tunnelled
+    // (CONNECT) and served under a certificate made here, which the tests' process alone trusts.
     internal class WebFiles : IDisposable
     {
         public readonly ConcurrentDictionary<string, byte[]> Files = new ConcurrentDictionary<string, byte[]>();
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly IWebProxy proxyBefore = WebRequest.DefaultWebProxy;
+        private static readonly X509Certificate2 Certificate = MakeCertificate();
 
         public WebFiles()
         {
             listener.Start();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            ServicePointManager.ServerCertificateValidationCallback = (o, cert, chain, errors) => cert != null && cert.GetCertHashString() == Certificate.GetCertHashString();
             new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private static X509Certificate2 MakeCertificate()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "backupagent-web-cert")).FullName;
+            foreach (string args in new[] {
+                "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost -keyout key.pem -out cert.pem",
+                "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -in cert.pem -inkey key.pem -out cert.pfx -passout pass:web" })
+                using (Process p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+                {
+                    p.StandardError.ReadToEnd();
+                    p.WaitForExit();
+                }
+            return new X509Certificate2(Path.Combine(dir, "cert.pfx"), "web");
         }
 
         private void Serve()
@@ -72,11 +92,24 @@ namespace BackupAgent.Tests
             {
                 while (true)
                     using (TcpClient client = listener.AcceptTcpClient())
-                    using (Stream stream = client.GetStream())
+                    using (Stream tcp = client.GetStream())
                     {
+                        Stream stream = tcp;
                         StreamReader reader = new StreamReader(stream);
-                        string url = reader.ReadLine().Split(' ')[1];
+                        string[] request = reader.ReadLine().Split(' ');
+                        string url = request[1];
                         while (reader.ReadLine() != "") { }
+                        if (request[0] == "CONNECT")
+                        {
+                            byte[] established = Encoding.ASCII.GetBytes("HTTP/1.0 200 Connection established\r\n\r\n");
+                            tcp.Write(established, 0, established.Length);
+                            SslStream tls = new SslStream(tcp);
+                            tls.AuthenticateAsServer(Certificate);
+                            stream = tls;
+                            reader = new StreamReader(stream);
+                            url = "https://" + url.Split(':')[0] + reader.ReadLine().Split(' ')[1];
+                            while (reader.ReadLine() != "") { }
+                        }
                         byte[] body;
                         string status = Files.TryGetValue(url, out body) ? "200 OK" : "404 Not Found";
                         body = body ?? new byte[0];
@@ -85,14 +118,14 @@ namespace BackupAgent.Tests
                         stream.Write(body, 0, body.Length);
                     }
             }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (Exception) { }
         }
 
         public void Dispose()
         {
             listener.Stop();
             WebRequest.DefaultWebProxy = proxyBefore;
+            ServicePointManager.ServerCertificateValidationCallback = null;
         }
     }
 }

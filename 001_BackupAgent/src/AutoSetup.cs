@@ -83,7 +83,7 @@ namespace BackupAgent
 
 			downloadFolder = Path.GetTempPath();
 
-			fileDownloadPath = "http://www.fabrikam.example/laptop-autoconf/";
+			fileDownloadPath = "https://www.fabrikam.example/laptop-autoconf/";
 			
 			if (tbClientID.Text != "")
 			{
@@ -115,15 +115,17 @@ namespace BackupAgent
 						catch
 						{
 							MessageBox.Show("Please manually delete the file: " + downloadPath + "\r\n\r\n And try again.");
+							this.enableButtonOne();
 							return;
 						}
 					}
 
 					this.downloader.DownloadAsync(fileDownloadPath, downloadFolder);
 				}
-				catch
+				catch (Exception ex)
 				{
-
+					MessageBox.Show("There was a problem connecting to www.fabrikam.example to download the configuration [" + ex.Message + "]");
+					this.enableButtonOne();
 				}
 
 
@@ -227,6 +229,7 @@ namespace BackupAgent
 						{
 							MessageBox.Show("Could not delete existing config file [" + this.settingsFileGlobal + "]");
 							AutoSetup.setupForm.Dispose();
+							return;
 						}
 
 
@@ -249,8 +252,8 @@ namespace BackupAgent
 						// close the file writer
 						fileWriter.Close();
 
-						// set the acl to everyone full control
-						FileSystemAccessRule fileAccessToAdd = new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, AccessControlType.Allow);
+						// set the acl to full control for the user running the agent
+						FileSystemAccessRule fileAccessToAdd = new FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().Name, FileSystemRights.FullControl, AccessControlType.Allow);
 						try
 						{
 							FileInfo fileInfo = new FileInfo(this.settingsFileGlobal);
@@ -281,6 +284,7 @@ namespace BackupAgent
 				catch (Exception ex2)
 				{
 					// check that it is the right format, if not tell the user
+					fileReader.Close();
 					MessageBox.Show("The supplied setup file is not valid. Please contact Fabrikam Support2 " + ex2.Message);
 				}
 

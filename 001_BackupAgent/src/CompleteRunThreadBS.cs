@@ -404,7 +404,7 @@ namespace BackupAgent
             fl.Delete();
 
             // a fundamental change, but leaving checking in place
-            if (line.Substring(0, 10) != "version1.0" )
+            if (line == null || line.Length < 10 || line.Substring(0, 10) != "version1.0" )
             {
                 logger.LogIt("ERROR: Verification code on server does not match verification code for this software");
                 lastRunObj.SetGeneralError("ERROR, verification code on server does not match code for this software");
@@ -1357,7 +1357,7 @@ namespace BackupAgent
             directoryHandler.FileTotal = lastRunObj.Filecount[curSrcCount] - lastRunObj.Excludecount[curSrcCount];
         
             // total should be 80 (%) - 10 spent on pre-counting - 10 spent 
-            double tempTotalPercent = ( (double)(directoryHandler.FileTotal) / (double)(totalFiles) * 100.0 * 0.8 );
+            double tempTotalPercent = totalFiles == 0 ? 0 : ( (double)(directoryHandler.FileTotal) / (double)(totalFiles) * 100.0 * 0.8 );
             double percentBackup = tempTotalPercent * 0.5;
             double percentCount  = tempTotalPercent * 0.5;
             directoryHandler.PercentageOfOverallTotal = (int)percentBackup;
@@ -1382,6 +1382,8 @@ namespace BackupAgent
 
                         lastRunObj.AreaDisplay(curSrcCount, settings.SourceDir[curSrcCount], "ERROR: internet connection unavailable" );
                         lastRunObj.SetGeneralError("Check internet connection or firewall settings");
+                        remote.Disconnect();
+                        remote.Dispose();
 
                         throw e;
                     }
@@ -1391,6 +1393,8 @@ namespace BackupAgent
                         lastRunObj.AreaDisplay(curSrcCount, settings.SourceDir[curSrcCount], "ERROR: could not process, see log");
                         lastRunObj.SetGeneralError("Some or all areas failed to process (see log)");
                         frontProgressBar.Progress += (int)percentBackup;
+                        remote.Disconnect();
+                        remote.Dispose();
                         continue;
                     }
                 }
@@ -1420,6 +1424,8 @@ namespace BackupAgent
             catch( Exception r )
             {
                 logger.LogIt( "ERROR: " + r.Message );
+                remote.Disconnect();
+                remote.Dispose();
                 continue;
             }
 
@@ -1455,6 +1461,8 @@ namespace BackupAgent
                 lastRunObj.AreaDisplay(curSrcCount, settings.SourceDir[curSrcCount], "ERROR: could not count files on server, see log");
                 lastRunObj.SetGeneralError("Some or all areas failed to process (see log)");
                 frontProgressBar.Progress += (int)percentCount;
+                remote.Disconnect();
+                remote.Dispose();
                 continue;
             }
 

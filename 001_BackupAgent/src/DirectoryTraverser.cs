@@ -41,6 +41,8 @@ namespace BackupAgent
             }
             catch (Exception e)
             {
+                logger.LogIt("ERROR: " + e.Message + " (directory)");
+                Util.travError = true;
                 return;
             }
 

@@ -220,6 +220,8 @@ namespace BackupAgent
                 if (ret.ret != 0)
                 {
                     logger.LogIt("ERROR: " + ret.ToString());
+                    fi.Delete();
+                    throw new Exception("could not encrypt file (" + fileInfo.Name + ")");
                 }
 
                 logger.LogIt("*** Uploading file: " + fileInfo.Name, Logger.LogOutput.LogOnly);
@@ -330,7 +332,7 @@ namespace BackupAgent
 
                 string rsyncExe = "BackupAgentSync.exe";
 
-                string rsyncParam = " -e \"ssh -o'PasswordAuthentication=no' -o'StrictHostKeyChecking=no' -o'UserKnownHostsFile=/dev/null' ";
+                string rsyncParam = " -e \"ssh -o'PasswordAuthentication=no' -o'StrictHostKeyChecking=accept-new' -o'UserKnownHostsFile=" + Util.CygName(Util.WorkingDir + "\\known_hosts") + "' ";
                 if (SftpConnection.UseProxy && !SftpConnection.UseDirect)
                 {
                     rsyncParam += proxyParam;

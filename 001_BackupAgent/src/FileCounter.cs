@@ -45,7 +45,7 @@ namespace BackupAgent
             {
                 files = Directory.GetDirectories(dirInfo);
             }
-            catch (UnauthorizedAccessException uex)
+            catch (Exception uex)
             {
                 logger.LogIt("ERROR: " + uex.Message);
                 Util.countError = true;
@@ -74,7 +74,7 @@ namespace BackupAgent
             {
                 files2 = Directory.GetFiles(dirInfo);
             }
-            catch (UnauthorizedAccessException uex)
+            catch (Exception uex)
             {
                 logger.LogIt("ERROR: " + uex.Message);
                 Util.countError = true;
@@ -100,6 +100,7 @@ namespace BackupAgent
                 {
                     logger.LogIt("Excluding bad filename: " + file, Logger.LogOutput.LogOnly);
                     excluded++;
+                    continue;
                 }
 
                 

@@ -202,7 +202,7 @@ namespace BackupAgent
 
 		private void UpdateLasterror(object o, EventArgs e)
 		{
-			lastErrorLabel.Text = lastError.ToString();
+			lastErrorLabel.Text = lastError;
 		}
 
 		private void UpdateDir1(object o, EventArgs e)

@@ -123,10 +123,13 @@ namespace BackupAgent
 
 			if (listBox.InvokeRequired)
 			{
-				this.tmpTime = tmpTime;
-				this.tmpText = tmpText;
-				object[] parms = {this, EventArgs.Empty};
-				listBox.Invoke(new EventHandler(UpdateUI), parms);
+				lock (this)
+				{
+					this.tmpTime = tmpTime;
+					this.tmpText = tmpText;
+					object[] parms = {this, EventArgs.Empty};
+					listBox.Invoke(new EventHandler(UpdateUI), parms);
+				}
 			}
 			else
 			{

@@ -443,6 +443,11 @@ namespace BackupAgent
 			locked = s.locked;
 
 			sshEmailAddress = s.sshEmailAddress;
+
+			configName = s.configName;
+			configVersion = s.configVersion;
+			configLocked = s.configLocked;
+			UNCPathCopyKey = s.UNCPathCopyKey;
 		}
 	}
 }

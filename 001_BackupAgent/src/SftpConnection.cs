@@ -261,6 +261,7 @@ namespace BackupAgent
                 catch
                 {
                     logger.LogIt("Proxy connection failed", Logger.LogOutput.LogOnly);
+                    client.Dispose();
                     useDirect = true;
                 }
                 if (!useDirect)
@@ -285,6 +286,7 @@ namespace BackupAgent
             catch
             {
                 logger.LogIt("Direct connection failed", Logger.LogOutput.LogOnly);
+                direct.Dispose();
                 return false;
             }
 

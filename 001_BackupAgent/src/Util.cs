@@ -97,7 +97,7 @@ namespace BackupAgent
                 lastautosetup = (string)Registry.GetValue(@"HKEY_CURRENT_USER\Software\ValroVia\ValroVia Agent", "CURRENTCONFIGNAME", "");
             }
 
-            Registry.SetValue(@"HKEY_CURRENT_USER\Software\ValroVia\ValroVia Agent", "CURRENTCONFIGNAME", lastautosetup);
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\ValroVia\ValroVia Agent", "CURRENTCONFIGNAME", lastautosetup ?? "");
 
             bool firstTimeSetup = false;
 
@@ -131,7 +131,7 @@ namespace BackupAgent
 
                 string path = System.IO.Path.GetTempPath();
 
-                string fileLocRemote = @"http://www.vendor.example/laptop-autoconf/";
+                string fileLocRemote = @"https://www.vendor.example/laptop-autoconf/";
                 fileLocRemote += autosetup.ToUpper();
                 string fileLocLocal = path + autosetup.ToUpper();
 
@@ -230,7 +230,7 @@ namespace BackupAgent
 
                                         xmlOut.Close();
 
-                                        FileSystemAccessRule rule = new FileSystemAccessRule("Everyone",FileSystemRights.FullControl, AccessControlType.Allow);
+                                        FileSystemAccessRule rule = new FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().Name,FileSystemRights.FullControl, AccessControlType.Allow);
                                         
                                         //Set permissions
                                         try
@@ -259,6 +259,7 @@ namespace BackupAgent
                             }
                             catch (Exception ex)
                             {
+                                xmlIn.Close();
                                 logger.LogIt("Autosetup - XML file was not valid: " + ex.Message);
                                 return 0;
                             }
@@ -563,14 +564,14 @@ namespace BackupAgent
             if (files.Length==0) return null;
 
             int idx;
-            string tmp;
+            string tmp = files[0];
 
             for (idx=0;idx<files.Length;idx++)
             {
+                if (System.IO.File.GetLastWriteTimeUtc(files[idx]) > System.IO.File.GetLastWriteTimeUtc(tmp)) tmp = files[idx];
             }
-            idx--;
             
-            return files[idx];
+            return tmp;
         }
         public static string GetNextFile(string current)
         {
@@ -752,8 +753,9 @@ namespace BackupAgent
             {
             }
 
+            System.Threading.Tasks.Task<string> errorRead = proc.StandardError.ReadToEndAsync();
             string consoleOut = proc.StandardOutput.ReadToEnd();
-            string consoleError = proc.StandardError.ReadToEnd();
+            string consoleError = errorRead.Result;
 
             proc.WaitForExit();
 
@@ -798,8 +800,9 @@ namespace BackupAgent
             Util.cmd = proc;
 
 
+            System.Threading.Tasks.Task<string> errorRead = proc.StandardError.ReadToEndAsync();
             string consoleOut = proc.StandardOutput.ReadToEnd();
-            string consoleError = proc.StandardError.ReadToEnd();
+            string consoleError = errorRead.Result;
 
             proc.WaitForExit();
 
@@ -835,11 +838,11 @@ namespace BackupAgent
 
             info.EnvironmentVariables.Remove("PATH");
             info.EnvironmentVariables.Add("PATH", path);
-            info.EnvironmentVariables.Add("SSHPHRASE",phrase);
-            info.EnvironmentVariables.Add("SSHIDENTITY",identityFile);
-            info.EnvironmentVariables.Add("CYGWIN","nontsec");
-            info.EnvironmentVariables.Add("CONNECT_USER",proxyUser);
-            info.EnvironmentVariables.Add("CONNECT_PASSWORD",proxyPass);
+            info.EnvironmentVariables["SSHPHRASE"] = phrase;
+            info.EnvironmentVariables["SSHIDENTITY"] = identityFile;
+            info.EnvironmentVariables["CYGWIN"] = "nontsec";
+            info.EnvironmentVariables["CONNECT_USER"] = proxyUser;
+            info.EnvironmentVariables["CONNECT_PASSWORD"] = proxyPass;
 
             info.CreateNoWindow = true;
             info.UseShellExecute = false;
@@ -858,8 +861,9 @@ namespace BackupAgent
 
             Util.rsync = proc;
 
+            System.Threading.Tasks.Task<string> errorRead = proc.StandardError.ReadToEndAsync();
             string consoleOut = proc.StandardOutput.ReadToEnd();
-            string consoleError = proc.StandardError.ReadToEnd();
+            string consoleError = errorRead.Result;
 
             proc.WaitForExit();
 

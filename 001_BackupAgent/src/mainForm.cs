@@ -101,7 +101,7 @@ namespace BackupAgent
 
             Util.backOffTill = DateTime.Now;
 
-            FileSystemAccessRule rule = new FileSystemAccessRule("Everyone",
+            FileSystemAccessRule rule = new FileSystemAccessRule(System.Security.Principal.WindowsIdentity.GetCurrent().Name,
            FileSystemRights.FullControl, AccessControlType.Allow);
 
 
@@ -575,6 +575,11 @@ namespace BackupAgent
                     return;
                 }
             }
+            if (!Int32.TryParse(textBoxFrequency.Text, out _))
+            {
+                MessageBox.Show("The Backup Frequency (mins) field must be filled in.");
+                return;
+            }
             if ((Util.firstEverRun) && (MessageBox.Show("Are you sure? The server authentication information cannot be changed once set.", "", MessageBoxButtons.YesNo) == DialogResult.No)) return;
 
             settingsGlobal = DisplayToSettings(settingsGlobal);
@@ -614,6 +619,7 @@ namespace BackupAgent
             }
             catch
             {
+                w.Close();
                 MessageBox.Show("There was a problem writting the configuration to disk.");
                 return;
             }
@@ -1377,7 +1383,7 @@ namespace BackupAgent
             }
             catch (Exception keywe)
             {
-                MessageBox.Show("There was an error writing to file (" + saveFileDialog1.FileName + "): " + keywe.Message);
+                MessageBox.Show("There was an error writing to file (" + saveFileName + "): " + keywe.Message);
                 return;
             }
 
@@ -1387,7 +1393,7 @@ namespace BackupAgent
             }
             catch (Exception keywe2)
             {
-                MessageBox.Show("There was an error writing sshkey to file (" + saveFileDialog1.FileName + "): " + keywe2.Message);
+                MessageBox.Show("There was an error writing sshkey to file (" + saveFileName + "): " + keywe2.Message);
             }
 
 
@@ -2207,6 +2213,7 @@ namespace BackupAgent
 
             if (!Util.firstEverRun && settingsGlobal.Frequency > 0)
             {
+                if (runTimer != null) runTimer.Stop();
                 runTimer = new System.Windows.Forms.Timer();
                 runTimer.Tick += new EventHandler(RunProcess);
                 runTimer.Interval = 120000;
@@ -3404,6 +3411,7 @@ namespace BackupAgent
             this.proxyType2.Name = "proxyType2";
             this.proxyType2.Size = new System.Drawing.Size(302, 34);
             this.proxyType2.TabIndex = 16;
+            this.proxyType2.SelectedIndexChanged += new System.EventHandler(this.proxyType2_SelectedIndexChanged);
             // 
             // proxyPort2
             // 

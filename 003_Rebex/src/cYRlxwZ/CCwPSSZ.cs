@@ -1337,7 +1337,7 @@ namespace cYRlxwZ
 			int lineindex = y * _width;
 
 			// find the last non empty cell
-			for (int i = _width - 1; i > 0; i--)
+			for (int i = _width - 1; i >= 0; i--)
 			{
 				if (_cells[lineindex + i].Character != ' ' || _cells[lineindex + i].BackColor != 0)
 				{
@@ -1510,7 +1510,7 @@ namespace cYRlxwZ
 						}
 						else
 						{
-							_history.RemoveRange(0, _height);
+							_history.RemoveRange(0, Math.Min(_height, _history.Count));
 							if (_history.Count < _historyMax - 1)
 								historyChanged = true;
 						}

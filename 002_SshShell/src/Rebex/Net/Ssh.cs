@@ -373,20 +373,20 @@ namespace Rebex.Net
 				throw ExceptionHelper.ArgumentOutOfRange("serverPort", serverPort, "Port is out of range of valid values.");
 			}
 
-			try
+			lock (_sync)
 			{
-				lock (_sync)
-				{
-					if (_connecting)
-						throw new InvalidOperationException("Already connecting to the server.");
-
-					// mark the class as busy
-					_connecting = true;
-				}
+				if (_connecting)
+					throw new InvalidOperationException("Already connecting to the server.");
 
 				if (_session != null)
 					throw new InvalidOperationException("Already connected to the server.");
 
+				// mark the class as busy
+				_connecting = true;
+			}
+
+			try
+			{
 				ISocketFactory socketFactory = _factory;
 
 				if (socketFactory == null)
@@ -590,15 +590,15 @@ namespace Rebex.Net
 
 			lock (_sync)
 			{
+				if (_authenticated)
+					throw new InvalidOperationException("Already authenticated to the server.");
+
 				try
 				{
 					CheckConnected();
 
 					if (_session == null)
 						throw new InvalidOperationException("Not connected to the server.");
-
-					if (_authenticated)
-						throw new InvalidOperationException("Already authenticated to the server.");
 
 					// authenticate the session
 					_session.Authenticate(userName, password, privateKey);
@@ -639,15 +639,15 @@ namespace Rebex.Net
 
 			lock (_sync)
 			{
+				if (_authenticated)
+					throw new InvalidOperationException("Already authenticated to the server.");
+
 				try
 				{
 					CheckConnected();
 
 					if (_session == null)
 						throw new InvalidOperationException("Not connected to the server.");
-
-					if (_authenticated)
-						throw new InvalidOperationException("Already authenticated to the server.");
 
 					credentials = credentials.Clone();
 

@@ -216,8 +216,8 @@ namespace Rebex.TerminalEmulation
             this.IgnoreSubstituteCharacter = source._ignoreSubstituteCharacter;
             this.PersistColorsOnSgr = source._persistColorsOnSgr;
             this.ColorScheme = source._colorScheme;
-            this._schemeColors = source._schemeColors;
-            this._keyMapping = source._keyMapping;
+            this._schemeColors = source._schemeColors == null ? null : (int[])source._schemeColors.Clone();
+            this._keyMapping = source._keyMapping == null ? null : (Hashtable)source._keyMapping.Clone();
         }
 
         /// <summary>

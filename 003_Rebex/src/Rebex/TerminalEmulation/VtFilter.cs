@@ -275,6 +275,12 @@ namespace Rebex.TerminalEmulation
                                             string[] args = _lastCsiSequence.ToString(0, _lastCsiSequence.Length - 1).Split(new char[] { ';' });
                                             for (int i = 0; i < args.Length; i++)
                                             {
+                                                // skip the colour index or RGB values of an extended colour selection
+                                                if ((args[i] == "38" || args[i] == "48") && i + 1 < args.Length)
+                                                {
+                                                    i += args[i + 1] == "5" ? 2 : 4;
+                                                    continue;
+                                                }
                                                 if (args[i] == "10")
                                                     _displayControlCodes = false;
                                                 if (args[i] == "11" || args[i] == "12")
