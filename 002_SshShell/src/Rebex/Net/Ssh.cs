@@ -789,7 +789,7 @@ namespace Rebex.Net
 
 				channel.RequestExec(command);
 
-				Shell shell = new wWGvS.SshChannelShell(this, channel, ShellChannelOptions.ExitCodeRequested);
+				Shell shell = new SshShellInternals.SshChannelShell(this, channel, ShellChannelOptions.ExitCodeRequested);
 
 				shell.Timeout = _timeout;
 
@@ -859,7 +859,7 @@ namespace Rebex.Net
 				channel.RequestShell();
 
 				// create the class
-				wWGvS.SshChannelShell shell = new wWGvS.SshChannelShell(this, channel, channelOptions);
+				SshShellInternals.SshChannelShell shell = new SshShellInternals.SshChannelShell(this, channel, channelOptions);
 
 				shell.Timeout = _timeout;
 
@@ -1406,7 +1406,7 @@ namespace Rebex.Net
 		/// </exception>
 		public void EndConnect(IAsyncResult asyncResult)
 		{
-			EndAsync(asyncResult, wWGvS.SshMethods.Connect);
+			EndAsync(asyncResult, SshShellInternals.SshMethods.Connect);
 		}
 
 		/// <summary>
@@ -1444,7 +1444,7 @@ namespace Rebex.Net
 		public IAsyncResult BeginConnect(string serverName, int serverPort, SshParameters parameters,
 			AsyncCallback callback, object state)
 		{
-			return BeginAsync(callback, state, wWGvS.SshMethods.Connect, serverName, serverPort, parameters);
+			return BeginAsync(callback, state, SshShellInternals.SshMethods.Connect, serverName, serverPort, parameters);
 		}
 
 		#endregion
@@ -1468,7 +1468,7 @@ namespace Rebex.Net
 		/// <include file='include/ssh.doc.xml' path='doc/method[@name="BeginDisconnect(System.AsyncCallback,System.Object)"]/*' />
 		public IAsyncResult BeginDisconnect(AsyncCallback callback, object state)
 		{
-			return BeginAsync(callback, state, wWGvS.SshMethods.Disconnect);
+			return BeginAsync(callback, state, SshShellInternals.SshMethods.Disconnect);
 		}
 
 		/// <summary>
@@ -1481,7 +1481,7 @@ namespace Rebex.Net
 		/// <include file='include/ssh.doc.xml' path='doc/method[@name="EndDisconnect(System.IAsyncResult)"]/*' />
 		public void EndDisconnect(IAsyncResult asyncResult)
 		{
-			EndAsync(asyncResult, wWGvS.SshMethods.Disconnect);
+			EndAsync(asyncResult, SshShellInternals.SshMethods.Disconnect);
 		}
 
 		#endregion
@@ -1502,7 +1502,7 @@ namespace Rebex.Net
 		/// </exception>
 		public void EndLogin(IAsyncResult asyncResult)
 		{
-			EndAsync(asyncResult, wWGvS.SshMethods.Login);
+			EndAsync(asyncResult, SshShellInternals.SshMethods.Login);
 		}
 
 		/// <summary>
@@ -1541,7 +1541,7 @@ namespace Rebex.Net
 		public IAsyncResult BeginLogin(string userName, string password, SshPrivateKey privateKey,
 			AsyncCallback callback, object state)
 		{
-			return BeginAsync(callback, state, wWGvS.SshMethods.Login, userName, password, privateKey);
+			return BeginAsync(callback, state, SshShellInternals.SshMethods.Login, userName, password, privateKey);
 		}
 
 		#endregion
@@ -1563,7 +1563,7 @@ namespace Rebex.Net
 		/// </exception>
 		public Shell EndStartCommand(IAsyncResult asyncResult)
 		{
-			return (Shell)EndAsync(asyncResult, wWGvS.SshMethods.StartCommand);
+			return (Shell)EndAsync(asyncResult, SshShellInternals.SshMethods.StartCommand);
 		}
 
 		/// <summary>
@@ -1591,7 +1591,7 @@ namespace Rebex.Net
 		/// <see cref="EndStartCommand(IAsyncResult asyncResult)" />
 		public IAsyncResult BeginStartCommand(string command, AsyncCallback callback, object state)
 		{
-			return BeginAsync(callback, state, wWGvS.SshMethods.StartCommand, command);
+			return BeginAsync(callback, state, SshShellInternals.SshMethods.StartCommand, command);
 		}
 
 		#endregion
@@ -1615,7 +1615,7 @@ namespace Rebex.Net
 		/// </exception>
 		public Shell EndStartShell(IAsyncResult asyncResult)
 		{
-			return (Shell)EndAsync(asyncResult, wWGvS.SshMethods.StartShell);
+			return (Shell)EndAsync(asyncResult, SshShellInternals.SshMethods.StartShell);
 		}
 
 		/// <summary>
@@ -1643,7 +1643,7 @@ namespace Rebex.Net
 		/// </exception>
 		public IAsyncResult BeginStartShell(ShellMode mode, AsyncCallback callback, object state)
 		{
-			return BeginAsync(callback, state, wWGvS.SshMethods.StartShell, mode);
+			return BeginAsync(callback, state, SshShellInternals.SshMethods.StartShell, mode);
 		}
 
 		#endregion
@@ -1665,7 +1665,7 @@ namespace Rebex.Net
 		/// </exception>
 		public VirtualTerminal EndStartVirtualTerminal(IAsyncResult asyncResult)
 		{
-			return (VirtualTerminal)EndAsync(asyncResult, wWGvS.SshMethods.StartVirtualTerminal);
+			return (VirtualTerminal)EndAsync(asyncResult, SshShellInternals.SshMethods.StartVirtualTerminal);
 		}
 
 		/// <summary>
@@ -1698,7 +1698,7 @@ namespace Rebex.Net
 		public IAsyncResult BeginStartVirtualTerminal(TerminalOptions options, int columns, int rows,
 			AsyncCallback callback, object state)
 		{
-			return BeginAsync(callback, state, wWGvS.SshMethods.StartVirtualTerminal, options, columns, rows);
+			return BeginAsync(callback, state, SshShellInternals.SshMethods.StartVirtualTerminal, options, columns, rows);
 		}
 
 		#endregion
@@ -1711,14 +1711,14 @@ namespace Rebex.Net
 			string userName, string password, SshPrivateKey privateKey,
 			AsyncCallback callback, object state)
 		{
-			return BeginAsync(callback, state, wWGvS.SshMethods.ConnectLogin,
+			return BeginAsync(callback, state, SshShellInternals.SshMethods.ConnectLogin,
 				serverName, serverPort, parameters, userName, password, privateKey);
 		}
 
 		// ends async Connect+Login operation
 		internal void EndConnectLogin(IAsyncResult asyncResult)
 		{
-			EndAsync(asyncResult, wWGvS.SshMethods.ConnectLogin);
+			EndAsync(asyncResult, SshShellInternals.SshMethods.ConnectLogin);
 		}
 
 		#endregion

@@ -1,6 +1,6 @@
 using System;
 
-namespace wWGvS
+namespace SshShellInternals
 {
     /// <summary>
     /// Provides static members to get information about methods of Ssh class.

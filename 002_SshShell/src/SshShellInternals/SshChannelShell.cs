@@ -1,4 +1,4 @@
-namespace wWGvS
+namespace SshShellInternals
 {
 	internal class SshChannelShell : Rebex.TerminalEmulation.Shell
 	{
