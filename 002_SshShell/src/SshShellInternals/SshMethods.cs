@@ -27,12 +27,12 @@ namespace SshShellInternals
             Connect = typeof(Rebex.Net.Ssh).GetMethod("Connect",
                 new Type[] { typeof(string), typeof(int), typeof(Rebex.Net.SshParameters) });
 
-            const System.Reflection.BindingFlags modeOfMethod =
+            const System.Reflection.BindingFlags bindingFlags =
                 System.Reflection.BindingFlags.InvokeMethod |
                 System.Reflection.BindingFlags.NonPublic |
                 System.Reflection.BindingFlags.Instance;
 
-            ConnectLogin = typeof(Rebex.Net.Ssh).GetMethod("CombinedLogin", modeOfMethod,
+            ConnectLogin = typeof(Rebex.Net.Ssh).GetMethod("CombinedLogin", bindingFlags,
                 null, new Type[] { typeof(string), typeof(int), typeof(Rebex.Net.SshParameters),
 				    typeof(string), typeof(string), typeof(Rebex.Net.SshPrivateKey)}, null);
 
