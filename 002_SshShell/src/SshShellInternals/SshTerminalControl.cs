@@ -265,15 +265,15 @@ namespace Rebex.TerminalEmulation
         
         private readonly Rebex.Net.Ssh _ssh;
         
-        private string _serverName = "";
+        private string _serverName = ServerNameDefault;
         
-        private int _serverPort = 22;
+        private int _serverPort = ServerPortDefault;
         
         private Rebex.Net.SshParameters _serverParameters;
         
-        private string _userName = "";
+        private string _userName = UserNameDefault;
         
-        private string _userPassword = "";
+        private string _userPassword = UserPasswordDefault;
         
         private Rebex.Net.SshPrivateKey _userPrivateKey;
         
@@ -291,7 +291,7 @@ namespace Rebex.TerminalEmulation
             }
         }
         
-        [System.ComponentModel.DefaultValue("")]
+        [System.ComponentModel.DefaultValue(ServerNameDefault)]
         [System.ComponentModel.Description("Gets or sets the server address - either a hostname or a dotted string IP address.")]
         public string ServerName
         {
@@ -309,7 +309,7 @@ namespace Rebex.TerminalEmulation
             }
         }
         
-        [System.ComponentModel.DefaultValue(22)]
+        [System.ComponentModel.DefaultValue(ServerPortDefault)]
         [System.ComponentModel.Description("Gets or sets the server port. Default value is 22.")]
         public int ServerPort
         {
@@ -336,7 +336,7 @@ namespace Rebex.TerminalEmulation
             }
         }
         
-        [System.ComponentModel.DefaultValue("")]
+        [System.ComponentModel.DefaultValue(UserNameDefault)]
         [System.ComponentModel.Description("Gets or sets the username to be used to authenticate to the server.")]
         public string UserName
         {
@@ -354,7 +354,7 @@ namespace Rebex.TerminalEmulation
             }
         }
         
-        [System.ComponentModel.DefaultValue("")]
+        [System.ComponentModel.DefaultValue(UserPasswordDefault)]
         [System.ComponentModel.Description("Gets or sets the password to be used to authenticate to the server.")]
         public string UserPassword
         {

@@ -853,7 +853,7 @@ namespace Rebex.Net
 					channelOptions |= ShellChannelOptions.PseudoTerminalRequested;
 
 					// create pseudoterminal and start shell
-					channel.RequestPseudoTerminal("vt100", 80, 25);
+					channel.RequestPseudoTerminal(SshShellInternals.SshShellChannel.DefaultTerminalName, SshShellInternals.SshShellChannel.DefaultTerminalWidth, SshShellInternals.SshShellChannel.DefaultTerminalHeight);
 				}
 
 				channel.RequestShell();
@@ -1143,7 +1143,7 @@ namespace Rebex.Net
 		/// <seealso cref="StartVirtualTerminal(TerminalOptions options, Int32 columns, Int32 rows)"/>
 		public VirtualTerminal StartVirtualTerminal()
 		{
-			return StartVirtualTerminal(null, 80, 25);
+			return StartVirtualTerminal(null, SshShellInternals.SshShellChannel.DefaultTerminalWidth, SshShellInternals.SshShellChannel.DefaultTerminalHeight);
 		}
 
 		#endregion
