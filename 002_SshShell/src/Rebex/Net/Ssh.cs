@@ -174,7 +174,7 @@ namespace Rebex.Net
 			if (_ownsSession)
 			{
 				try { if (_session != null) _session.Close(); }
-				catch (Exception ex) { WriteLog(LogLevel.Error, SshShellInternals.LogArea.Info, ("Error while shutting down the SSH session: {0}"), (ex)); }
+				catch (Exception ex) { WriteLog(LogLevel.Error, SshShellInternals.LogArea.Info, "Error while shutting down the SSH session: {0}", ex); }
 			}
 
 			// reset the state to defaults
@@ -274,8 +274,8 @@ namespace Rebex.Net
 				throw new ArgumentException(
 					String.Format(
 						System.Globalization.CultureInfo.InvariantCulture,
-						("The IAsyncResult object supplied to End{0} was not returned from the corresponding Begin{0} method on this class."),
-						expectedMethod.Name), ("asyncResult"));
+						"The IAsyncResult object supplied to End{0} was not returned from the corresponding Begin{0} method on this class.",
+						expectedMethod.Name), "asyncResult");
 			}
 
 			object obj = result.End(this, asyncMethod);
@@ -392,10 +392,10 @@ namespace Rebex.Net
 				if (socketFactory == null)
 					socketFactory = new Proxy();
 
-				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Connecting to {0}:{1} using {2} {3}."), (serverName), (serverPort), (Name), (base.GetType().Assembly.GetName().Version));
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, "Connecting to {0}:{1} using {2} {3}.", serverName, serverPort, Name, base.GetType().Assembly.GetName().Version);
 				if (_factory != null)
 				{
-					WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Using proxy {0}."), (_factory));
+					WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, "Using proxy {0}.", _factory);
 				}
 
 				// create and connect underlaying socket
@@ -428,9 +428,9 @@ namespace Rebex.Net
 				this.ServerPort = serverPort;
 
 				// log some basic information about the negotiation result
-				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Server: {0}"), (session.ServerIdentification));
-				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Fingerprint: {0}"), (session.Fingerprint));
-				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, ("Cipher info: {0}"), (session.Cipher));
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, "Server: {0}", session.ServerIdentification);
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, "Fingerprint: {0}", session.Fingerprint);
+				WriteLog(LogLevel.Info, SshShellInternals.LogArea.Info, "Cipher info: {0}", session.Cipher);
 			}
 			catch (SocketException ex)
 			{
@@ -1128,9 +1128,7 @@ namespace Rebex.Net
 
 			shell.Timeout = _timeout;
 
-			string str = shell.ReadAll();
-
-			return str;
+			return shell.ReadAll();
 		}
 
 		/// <summary>
