@@ -9,7 +9,7 @@ using Rebex.TerminalEmulation;
 
 namespace cYRlxwZ
 {
-	internal class CCwPSSZ : bEktWr
+	internal class CCwPSSZ : ITerminalScreen
 	{
 		private const TextSelectionMode NoSelection = (TextSelectionMode)(-1);
 
@@ -23,7 +23,7 @@ namespace cYRlxwZ
 		private TerminalCell[] _cells;
 		private TerminalCell[] _cellsBack;
 
-		private AkrgKKZ _activeBuffer;
+		private ScreenBufferType _activeBuffer;
 
 		private ArrayList _history;
 		private int _historyMax;
@@ -41,12 +41,12 @@ namespace cYRlxwZ
 		private int _foreIndex;
 		private int _backIndex;
 		private ConsoleUnderline _underline;
-		private CbfEIqZ _intensity;
-		private BHHTRVZ _blink;
+		private TextIntensity _intensity;
+		private BlinkMode _blink;
 		private bool _italic;
 
 		// buffering:
-		private AQWjGGZ _buffering;
+		private BufferingMode _buffering;
 		private TerminalCell[] _original; // 'clean' state of cells (without cursor, selection, etc.)
 		private int _scrolled;
 		private Point _cursorOriginal;
@@ -57,7 +57,7 @@ namespace cYRlxwZ
 		private TerminalPalette _palette;
 		private TerminalOptions _options;
 		private object _sync = new object();
-		private BUPnemZ[] _brushes = new BUPnemZ[16];
+		private ColorBrush[] _brushes = new ColorBrush[16];
 		private Rectangle[] _rectangles = new Rectangle[4];
 
 		public CCwPSSZ(int width, int height)
@@ -69,7 +69,7 @@ namespace cYRlxwZ
 			_cells = new TerminalCell[0];
 			_cellsBack = new TerminalCell[0];
 			_original = new TerminalCell[0];
-			_buffering = (AQWjGGZ)(-1);
+			_buffering = (BufferingMode)(-1);
 			ResizeBuffers(width, height);
 
 			_history = new ArrayList();
@@ -101,7 +101,7 @@ namespace cYRlxwZ
 		{
 			for (int i = 0; i < _brushes.Length; i++)
 			{
-				BUPnemZ brush = _brushes[i];
+				ColorBrush brush = _brushes[i];
 				if (brush != null)
 				{
 					brush.Dispose();
@@ -135,10 +135,10 @@ namespace cYRlxwZ
 		public void bQTEOi(int width, int height)
 		{
 			object temp = this._sync;
-			AQWjGGZ mode;
+			BufferingMode mode;
 			lock (temp)
 			{
-				if (this._buffering < (AQWjGGZ)0)
+				if (this._buffering < (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -163,7 +163,7 @@ namespace cYRlxwZ
 			object temp = this._sync;
 			lock (temp)
 			{
-				if (this._buffering >= (AQWjGGZ)0)
+				if (this._buffering >= (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -214,7 +214,7 @@ namespace cYRlxwZ
 					Array.Copy(_empty, 0, cellsBack, lineIndex, width);
 					lineIndex += width;
 
-					if (_activeBuffer == AkrgKKZ.Alternate)
+					if (_activeBuffer == ScreenBufferType.Alternate)
 						_history.Insert(0, new TerminalCell[0]);
 				}
 			}
@@ -251,7 +251,7 @@ namespace cYRlxwZ
 				}
 				this._palette = value;
 				this.DisposeBrushes();
-				this._brushes[0] = new BUPnemZ(this._palette.GetColor(0));
+				this._brushes[0] = new ColorBrush(this._palette.GetColor(0));
 			}
 		}
 
@@ -287,7 +287,7 @@ namespace cYRlxwZ
 				FontStyle style;
 				int fore = this._foreIndex;
 				int back = this._backIndex;
-				this._options.GetConsoleColors(this._palette, this._italic, this._underline, this._intensity == CbfEIqZ.Bold, ref fore, ref back, out style);
+				this._options.GetConsoleColors(this._palette, this._italic, this._underline, this._intensity == TextIntensity.Bold, ref fore, ref back, out style);
 				return this._palette.GetColor(back);
 			}
 		}
@@ -306,7 +306,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets intensity for future printings.
 		/// </summary>
-		public CbfEIqZ BEvWUUZ
+		public TextIntensity BEvWUUZ
 		{
 			get { return this._intensity; }
 			set { this._intensity = value; }
@@ -316,7 +316,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets blink mode for future printings.
 		/// </summary>
-		public BHHTRVZ bnGJBwZ
+		public BlinkMode bnGJBwZ
 		{
 			get { return this._blink; }
 			set { this._blink = value; }
@@ -424,7 +424,7 @@ namespace cYRlxwZ
 		{
 			set
 			{
-				if (this._buffering >= (AQWjGGZ)0)
+				if (this._buffering >= (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -433,7 +433,7 @@ namespace cYRlxwZ
 					return;
 				}
 				int num = this._historyMax = value;
-				if (this._activeBuffer == AkrgKKZ.Alternate)
+				if (this._activeBuffer == ScreenBufferType.Alternate)
 				{
 					num += this._height;
 				}
@@ -501,7 +501,7 @@ namespace cYRlxwZ
 			int minLine = -_history.Count;
 			int maxLine = minLine;
 
-			if (_activeBuffer != AkrgKKZ.Normal)
+			if (_activeBuffer != ScreenBufferType.Normal)
 			{
 				if (_selectionStart.Y >= 0)
 					minLine = 0;
@@ -537,7 +537,7 @@ namespace cYRlxwZ
 			if (_selection < 0)
 				return;
 
-			AQWjGGZ orig = this._buffering;
+			BufferingMode orig = this._buffering;
 			if (orig >= 0)
 				this.biAeXvZ();
 
@@ -713,7 +713,7 @@ namespace cYRlxwZ
 			object temp = this._sync;
 			lock (temp)
 			{
-				if (this._buffering >= (AQWjGGZ)0)
+				if (this._buffering >= (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -799,7 +799,7 @@ namespace cYRlxwZ
 			object temp = this._sync;
 			lock (temp)
 			{
-				if (this._buffering >= (AQWjGGZ)0)
+				if (this._buffering >= (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -837,15 +837,15 @@ namespace cYRlxwZ
 		/// </summary>
 		/// <param name="mode">Mode of buffering.</param>
 		/// <exception cref="TerminalException">Console is already buffering.</exception>
-		public void bNVhrT(AQWjGGZ mode)
+		public void bNVhrT(BufferingMode mode)
 		{
-			if (mode == AQWjGGZ.Auto)
-				mode = AQWjGGZ.Normal;
+			if (mode == BufferingMode.Auto)
+				mode = BufferingMode.Normal;
 
 			object temp = this._sync;
 			lock (temp)
 			{
-				if (this._buffering >= (AQWjGGZ)0)
+				if (this._buffering >= (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -855,7 +855,7 @@ namespace cYRlxwZ
 				this._cursorOriginal = this._cursor;
 				this._cursorVisibleOriginal = this._cursorVisible;
 
-				if (mode <= (AQWjGGZ)1)
+				if (mode <= (BufferingMode)1)
 					return;
 
 				// re-render lines into original
@@ -900,22 +900,22 @@ namespace cYRlxwZ
 		public void biAeXvZ()
 		{
 			object temp = this._sync;
-			AQWjGGZ orig;
+			BufferingMode orig;
 			lock (temp)
 			{
-				if (this._buffering < (AQWjGGZ)0)
+				if (this._buffering < (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
 				orig = this._buffering;
-				this._buffering = (AQWjGGZ)(-1);
+				this._buffering = (BufferingMode)(-1);
 
 				if (this._historyCountOriginal != this._history.Count)
 				{
 					this.bQTvceZ();
 				}
 
-				if (orig <= (AQWjGGZ)1)
+				if (orig <= (BufferingMode)1)
 				{
 					if (orig > 0)
 					{
@@ -1187,11 +1187,11 @@ namespace cYRlxwZ
 				this.ClearSelection();
 				this.FillEmpty(x, y, width, height);
 
-				if (this._buffering <= (AQWjGGZ)1)
+				if (this._buffering <= (BufferingMode)1)
 				{
 					this.cNTTMY();
 					this.BjeZCe(x, y + this._position, width, height);
-					if (this._buffering <= (AQWjGGZ)0)
+					if (this._buffering <= (BufferingMode)0)
 					{
 						this.ShowCursor();
 					}
@@ -1268,14 +1268,14 @@ namespace cYRlxwZ
 			object temp = this._sync;
 			lock (temp)
 			{
-				if (this._buffering < (AQWjGGZ)0)
+				if (this._buffering < (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
 
 				ClearSelection();
 
-				if (this._buffering > (AQWjGGZ)1)
+				if (this._buffering > (BufferingMode)1)
 				{
 					this.CopyArea(x, y, width, height, x2, y2);
 					this.ClearDifference(first, intersection);
@@ -1285,7 +1285,7 @@ namespace cYRlxwZ
 					cNTTMY();
 
 					// if not buffering, hide cursor
-					if (this._buffering <= (AQWjGGZ)0)
+					if (this._buffering <= (BufferingMode)0)
 					{
 						HideCursor();
 					}
@@ -1316,7 +1316,7 @@ namespace cYRlxwZ
 					this.cNTTMY();
 
 					// if not buffering, show cursor
-					if (this._buffering <= (AQWjGGZ)0)
+					if (this._buffering <= (BufferingMode)0)
 					{
 						this.ShowCursor();
 					}
@@ -1364,7 +1364,7 @@ namespace cYRlxwZ
 			}
 
 			bool invalidate = false;
-			if (_buffering <= (AQWjGGZ)1)
+			if (_buffering <= (BufferingMode)1)
 			{
 				this.cNTTMY();
 				invalidate = true;
@@ -1384,7 +1384,7 @@ namespace cYRlxwZ
 				this._cursorVisible = visible;
 			}
 
-			if (this._activeBuffer == AkrgKKZ.Normal)
+			if (this._activeBuffer == ScreenBufferType.Normal)
 			{
 				if (_historyMax > 0)
 					this._history.Insert(0, CloneLine(0));
@@ -1399,14 +1399,14 @@ namespace cYRlxwZ
 
 			if (this._position == 0)
 			{
-				if (this._buffering <= (AQWjGGZ)1)
+				if (this._buffering <= (BufferingMode)1)
 				{
 					this._cursor.Y--;
 					this.ScrollSelection(1);
 					this.AdlkelZ(0, 1, this._width, _height - 1, 0, 0);
 					this.BjeZCe(0, _height - 1, this._width, 1);
 
-					if (this._buffering < (AQWjGGZ)1)
+					if (this._buffering < (BufferingMode)1)
 						this.ShowCursor();
 				}
 				else
@@ -1418,7 +1418,7 @@ namespace cYRlxwZ
 			}
 			else
 			{
-				if (this._activeBuffer == AkrgKKZ.Normal)
+				if (this._activeBuffer == ScreenBufferType.Normal)
 				{
 					this._cursor.Y--;
 					this._position++;
@@ -1461,12 +1461,12 @@ namespace cYRlxwZ
 		/// <param name="bufferType">New buffer.</param>
 		/// <param name="clear">Determines if the buffer should be cleared.</param>
 		/// <exception cref="TerminalException">Cannot perform the operation because the screen buffer is not locked.</exception>
-		public void NgllG(AkrgKKZ bufferType, bool clear)
+		public void NgllG(ScreenBufferType bufferType, bool clear)
 		{
 			object temp = this._sync;
 			lock (temp)
 			{
-				if (this._buffering < (AQWjGGZ)0)
+				if (this._buffering < (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -1477,14 +1477,14 @@ namespace cYRlxwZ
 
 				switch (bufferType)
 				{
-					case AkrgKKZ.Normal:
-					case AkrgKKZ.Alternate:
-						AQWjGGZ orig = this._buffering;
-						if (orig <= (AQWjGGZ)1)
+					case ScreenBufferType.Normal:
+					case ScreenBufferType.Alternate:
+						BufferingMode orig = this._buffering;
+						if (orig <= (BufferingMode)1)
 						{
 							biAeXvZ();
 							ClearSelection();
-							bNVhrT(AQWjGGZ.Normal);
+							bNVhrT(BufferingMode.Normal);
 						}
 						else if ((_scrolled > 0 && _scrolled < _height) || _selection >= 0)
 						{
@@ -1501,7 +1501,7 @@ namespace cYRlxwZ
 							historyChanged = true;
 						}
 
-						if (bufferType == AkrgKKZ.Alternate)
+						if (bufferType == ScreenBufferType.Alternate)
 						{
 							if (_history.Count < _historyMax - 1)
 								historyChanged = true;
@@ -1579,7 +1579,7 @@ namespace cYRlxwZ
 						return;
 					}
 					this._cursorVisible = value;
-					if (this._buffering <= (AQWjGGZ)0)
+					if (this._buffering <= (BufferingMode)0)
 					{
 						this.AAjYIz(this._cursor.X, this._cursor.Y + this._position, 1, 1);
 					}
@@ -1661,7 +1661,7 @@ namespace cYRlxwZ
 				int oldY = this._cursor.Y;
 				this._cursor.X = Math.Max(Math.Min(x, _width - 1), 0);
 				this._cursor.Y = Math.Max(Math.Min(y, _height - 1), 0);
-				if (this._cursorVisible && this._buffering <= (AQWjGGZ)0)
+				if (this._cursorVisible && this._buffering <= (BufferingMode)0)
 				{
 					this.AAjYIz(oldX, oldY + this._position, 1, 1);
 					this.AAjYIz(this._cursor.X, this._cursor.Y + this._position, 1, 1);
@@ -1682,7 +1682,7 @@ namespace cYRlxwZ
 					ch = '\0';
 			}
 
-			if ((this._buffering <= (AQWjGGZ)1) && (invalW2 >= invalW1))
+			if ((this._buffering <= (BufferingMode)1) && (invalW2 >= invalW1))
 			{
 				this.AAjYIz(invalW1, this._cursor.Y + this._position, invalW2 - invalW1 + 1, 1);
 			}
@@ -1724,7 +1724,7 @@ namespace cYRlxwZ
 			object temp = this._sync;
 			lock (temp)
 			{
-				if (this._buffering < (AQWjGGZ)0)
+				if (this._buffering < (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -1734,7 +1734,7 @@ namespace cYRlxwZ
 
 				bool hideCursor;
 
-				if (this._buffering < (AQWjGGZ)1)
+				if (this._buffering < (BufferingMode)1)
 				{
 					hideCursor = this._cursorVisible;
 					if (hideCursor && (this._cursor.X < _width))
@@ -1750,7 +1750,7 @@ namespace cYRlxwZ
 				fill.ForeColor = this._foreIndex;
 				fill.Italic = this._italic;
 				fill.Underline = this._underline;
-				fill.Bold = this._intensity == CbfEIqZ.Bold;
+				fill.Bold = this._intensity == TextIntensity.Bold;
 
 				for (int index = 0; index < text.Length; index++)
 				{
@@ -1783,7 +1783,7 @@ namespace cYRlxwZ
 								continue;
 
 							// invalidate the rest of current line
-							if (this._buffering <= (AQWjGGZ)1)
+							if (this._buffering <= (BufferingMode)1)
 							{
 								if (invalW2 > invalW1)
 									this.AAjYIz(invalW1, this._cursor.Y + this._position, invalW2 - invalW1, 1);
@@ -1886,11 +1886,11 @@ namespace cYRlxwZ
 						invalW2 = end;
 				}
 
-				if ((this._buffering <= (AQWjGGZ)1) && (invalW2 > invalW1))
+				if ((this._buffering <= (BufferingMode)1) && (invalW2 > invalW1))
 				{
 					this.AAjYIz(invalW1, this._cursor.Y + this._position, invalW2 - invalW1, 1);
 				}
-				if (this._buffering <= (AQWjGGZ)0)
+				if (this._buffering <= (BufferingMode)0)
 				{
 					this.cNTTMY();
 				}
@@ -1945,7 +1945,7 @@ namespace cYRlxwZ
 			object temp = this._sync;
 			lock (temp)
 			{
-				BUPnemZ fontBack = this._brushes[0];
+				ColorBrush fontBack = this._brushes[0];
 
 				if (this._options.ColorScheme != ColorScheme.Terminal)
 				{
@@ -1956,24 +1956,24 @@ namespace cYRlxwZ
 					if (background < 16)
 					{
 						if (this._brushes[background] == null)
-							this._brushes[background] = new BUPnemZ(this._palette.GetColor(background));
+							this._brushes[background] = new ColorBrush(this._palette.GetColor(background));
 						fontBack = this._brushes[background];
 					}
 				}
 
 				int lastBack = 0;
-				BUPnemZ back = this._brushes[0];
+				ColorBrush back = this._brushes[0];
 
 				int lastFont = 0;
-				BUPnemZ fore = this._brushes[0];
+				ColorBrush fore = this._brushes[0];
 
 				IntPtr hdc = g.GetHdc();
 				try
 				{
-					bkdGQFZ.CHDqSt(hdc, 6);
-					bkdGQFZ.BkxQfb(hdc, 2);
+					DeviceContextSettings.SetTextAlignment(hdc, 6);
+					DeviceContextSettings.SetBackgroundMode(hdc, 2);
 
-					font.AXQZWeZ();
+					font.PrepareStyles();
 					int fontWidth = font.Width;
 					int fontHeight = font.Height;
 
@@ -2000,14 +2000,14 @@ namespace cYRlxwZ
 						if (ypos < 0 || ypos >= _height)
 						{
 							// out of extent
-							font.AedVBpZ(hdc, (xpos) * fontWidth, ypos * fontHeight, width, fontBack);
+							font.FillCells(hdc, (xpos) * fontWidth, ypos * fontHeight, width, fontBack);
 							position += _width;
 							ypos++;
 							continue;
 						}
 
 						// additional rendering for cursor and selection
-						bool hasCursor = this._cursorVisible && (this._buffering <= (AQWjGGZ)0) && ypos == this._cursor.Y + this._position;
+						bool hasCursor = this._cursorVisible && (this._buffering <= (BufferingMode)0) && ypos == this._cursor.Y + this._position;
 
 						int startSelection = _width;
 						int endSelection = -1;
@@ -2031,7 +2031,7 @@ namespace cYRlxwZ
 						{
 							if (xpos < 0)
 							{
-								font.AedVBpZ(hdc, (xpos) * fontWidth, ypos * fontHeight, Math.Min(width, -xpos), fontBack);
+								font.FillCells(hdc, (xpos) * fontWidth, ypos * fontHeight, Math.Min(width, -xpos), fontBack);
 								i = -xpos;
 
 								// done?
@@ -2048,7 +2048,7 @@ namespace cYRlxwZ
 								if (xpos >= this._width)
 								{
 									// beyond the console, clear to EOL
-									font.AedVBpZ(hdc, (xpos) * fontWidth, ypos * fontHeight, width - i, fontBack);
+									font.FillCells(hdc, (xpos) * fontWidth, ypos * fontHeight, width - i, fontBack);
 									continue;
 								}
 
@@ -2129,11 +2129,11 @@ namespace cYRlxwZ
 									back.Dispose();
 
 								if (backColor >= 16)
-									back = new BUPnemZ(this._palette.GetColor(backColor));
+									back = new ColorBrush(this._palette.GetColor(backColor));
 								else
 								{
 									if (this._brushes[backColor] == null)
-										this._brushes[backColor] = new BUPnemZ(this._palette.GetColor(backColor));
+										this._brushes[backColor] = new ColorBrush(this._palette.GetColor(backColor));
 									back = this._brushes[backColor];
 								}
 								lastBack = backColor;
@@ -2189,7 +2189,7 @@ namespace cYRlxwZ
 								}
 
 								// draw
-								font.AedVBpZ(hdc, xpos * fontWidth, ypos * fontHeight, drawSpan, back);
+								font.FillCells(hdc, xpos * fontWidth, ypos * fontHeight, drawSpan, back);
 
 								xpos += drawSpan;
 								i += (drawSpan - 1);
@@ -2202,11 +2202,11 @@ namespace cYRlxwZ
 									fore.Dispose();
 
 								if (foreColor >= 16)
-									fore = new BUPnemZ(this._palette.GetColor(foreColor));
+									fore = new ColorBrush(this._palette.GetColor(foreColor));
 								else
 								{
 									if (this._brushes[foreColor] == null)
-										this._brushes[foreColor] = new BUPnemZ(this._palette.GetColor(foreColor));
+										this._brushes[foreColor] = new ColorBrush(this._palette.GetColor(foreColor));
 									fore = this._brushes[foreColor];
 								}
 
@@ -2214,7 +2214,7 @@ namespace cYRlxwZ
 							}
 
 							// single character drawing
-							font.CEcKuwZ(hdc, chr, (xpos) * fontWidth, ypos * fontHeight, style, fore, back);
+							font.DrawCharacter(hdc, chr, (xpos) * fontWidth, ypos * fontHeight, style, fore, back);
 							xpos++;
 						} //- width
 
@@ -2353,12 +2353,12 @@ namespace cYRlxwZ
 						if (lastBack != row[k].BackColor)
 						{
 							lastBack = row[k].BackColor;
-							codes.Add(TerminalPalette.buTnKq(lastBack, false));
+							codes.Add(TerminalPalette.GetSgrCode(lastBack, false));
 						}
 						if (lastFore != row[k].ForeColor)
 						{
 							lastFore = row[k].ForeColor;
-							codes.Add(TerminalPalette.buTnKq(lastFore, true));
+							codes.Add(TerminalPalette.GetSgrCode(lastFore, true));
 						}
 						if (underline != row[k].Underline)
 						{
@@ -2559,7 +2559,7 @@ namespace cYRlxwZ
 		/// <param name="font">Font to use when rendering to an image.</param>
 		/// <param name="buffer">Select buffer to capture.</param>
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
-		public void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, bBvoEXZ buffer)
+		public void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, CaptureBuffer buffer)
 		{
 			TerminalCell[] cells;
 			object temp = this._sync;
@@ -2568,18 +2568,18 @@ namespace cYRlxwZ
 				if (output == null)
 					throw new ArgumentNullException("output");
 
-				if (this._buffering >= (AQWjGGZ)0)
+				if (this._buffering >= (BufferingMode)0)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
 
 				switch (buffer)
 				{
-					case bBvoEXZ.Buffer:
+					case CaptureBuffer.Buffer:
 						cells = _cells;
 						break;
 
-					case bBvoEXZ.BackBuffer:
+					case CaptureBuffer.BackBuffer:
 						cells = _cellsBack;
 						break;
 

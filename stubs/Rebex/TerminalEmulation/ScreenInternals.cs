@@ -10,14 +10,14 @@ namespace cYRlxwZ
     /// A terminal screen as VirtualTerminal and TerminalControl use it; CCwPSSZ overrides and calls nothing of it
     /// and implements these members with its own public ones.
     /// </summary>
-    internal interface bEktWr
+    internal interface ITerminalScreen
     {
         void AguntyZ(TerminalOptions options);
-        void bNVhrT(AQWjGGZ mode);
+        void bNVhrT(BufferingMode mode);
         void biAeXvZ();
         void ByklbC(string text);
         void DaDvz(Graphics g, TerminalFont font, int x, int y, int width, int height);
-        void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, bBvoEXZ buffer);
+        void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, CaptureBuffer buffer);
         void czwXoOZ();
     }
 
@@ -25,7 +25,7 @@ namespace cYRlxwZ
     /// Buffering mode of a locked screen; CCwPSSZ takes -1 as unlocked and compares levels 1 and 2 by number
     /// (1: cursor drawn at the end, 2 and up: the changed cells found by comparing with the state at locking).
     /// </summary>
-    internal enum AQWjGGZ
+    internal enum BufferingMode
     {
         Normal = 0,
         Auto = 3,
@@ -34,7 +34,7 @@ namespace cYRlxwZ
     /// <summary>
     /// Screen buffer in use.
     /// </summary>
-    internal enum AkrgKKZ
+    internal enum ScreenBufferType
     {
         Normal,
         Alternate,
@@ -43,7 +43,7 @@ namespace cYRlxwZ
     /// <summary>
     /// Screen buffer to capture.
     /// </summary>
-    internal enum bBvoEXZ
+    internal enum CaptureBuffer
     {
         Buffer,
         BackBuffer,
@@ -52,7 +52,7 @@ namespace cYRlxwZ
     /// <summary>
     /// Intensity of written characters.
     /// </summary>
-    internal enum CbfEIqZ
+    internal enum TextIntensity
     {
         Normal,
         Bold,
@@ -61,7 +61,7 @@ namespace cYRlxwZ
     /// <summary>
     /// Blink mode of written characters (no caller sets one).
     /// </summary>
-    internal enum BHHTRVZ
+    internal enum BlinkMode
     {
         None,
     }
@@ -69,11 +69,11 @@ namespace cYRlxwZ
     /// <summary>
     /// A solid brush of one palette color.
     /// </summary>
-    internal sealed class BUPnemZ : IDisposable
+    internal sealed class ColorBrush : IDisposable
     {
         internal readonly SolidBrush Brush;
 
-        public BUPnemZ(Color color)
+        public ColorBrush(Color color)
         {
             Brush = new SolidBrush(color);
         }
@@ -89,7 +89,7 @@ namespace cYRlxwZ
     /// text alignment (TA_RIGHT 2, TA_CENTER 6) and background mode (TRANSPARENT 1, OPAQUE 2).
     /// TerminalFont draws each character by them.
     /// </summary>
-    internal static class bkdGQFZ
+    internal static class DeviceContextSettings
     {
         [ThreadStatic] private static IntPtr _hdc;
         [ThreadStatic] private static int _align;
@@ -98,7 +98,7 @@ namespace cYRlxwZ
         /// <summary>
         /// Sets the text alignment of a character in its cell.
         /// </summary>
-        public static void CHDqSt(IntPtr hdc, int align)
+        public static void SetTextAlignment(IntPtr hdc, int align)
         {
             Select(hdc);
             _align = align;
@@ -107,7 +107,7 @@ namespace cYRlxwZ
         /// <summary>
         /// Sets the background mode: opaque fills a character's cell before drawing it.
         /// </summary>
-        public static void BkxQfb(IntPtr hdc, int mode)
+        public static void SetBackgroundMode(IntPtr hdc, int mode)
         {
             Select(hdc);
             _mode = mode;

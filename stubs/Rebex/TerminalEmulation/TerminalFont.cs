@@ -42,7 +42,7 @@ namespace Rebex.TerminalEmulation
         /// <summary>
         /// Prepares the font for drawing: creates its bold, italic and underlined forms.
         /// </summary>
-        internal void AXQZWeZ()
+        internal void PrepareStyles()
         {
             if (_styles != null)
                 return;
@@ -54,7 +54,7 @@ namespace Rebex.TerminalEmulation
         /// <summary>
         /// Fills a span of cells on the device context with a brush.
         /// </summary>
-        internal void AedVBpZ(IntPtr hdc, int x, int y, int count, BUPnemZ brush)
+        internal void FillCells(IntPtr hdc, int x, int y, int count, ColorBrush brush)
         {
             using (Graphics g = Graphics.FromHdc(hdc))
             {
@@ -63,17 +63,17 @@ namespace Rebex.TerminalEmulation
         }
 
         /// <summary>
-        /// Draws a character in its cell on the device context, aligned and filled as bkdGQFZ set the device context.
+        /// Draws a character in its cell on the device context, aligned and filled as DeviceContextSettings set the device context.
         /// </summary>
-        internal void CEcKuwZ(IntPtr hdc, char ch, int x, int y, FontStyle style, BUPnemZ fore, BUPnemZ back)
+        internal void DrawCharacter(IntPtr hdc, char ch, int x, int y, FontStyle style, ColorBrush fore, ColorBrush back)
         {
             using (Graphics g = Graphics.FromHdc(hdc))
             using (StringFormat format = (StringFormat)StringFormat.GenericTypographic.Clone())
             {
                 RectangleF cell = new RectangleF(x, y, _width, _height);
-                if (bkdGQFZ.Opaque(hdc))
+                if (DeviceContextSettings.Opaque(hdc))
                     g.FillRectangle(back.Brush, cell);
-                format.Alignment = bkdGQFZ.Alignment(hdc);
+                format.Alignment = DeviceContextSettings.Alignment(hdc);
                 format.FormatFlags |= StringFormatFlags.NoWrap | StringFormatFlags.NoClip;
                 g.DrawString(ch.ToString(), _styles[(int)style & 7], fore.Brush, cell, format);
             }

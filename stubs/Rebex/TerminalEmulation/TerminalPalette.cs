@@ -29,7 +29,7 @@ namespace Rebex.TerminalEmulation
         /// <summary>
         /// Returns the SGR code that selects the palette color as foreground or background (30-37/90-97, 40-47/100-107).
         /// </summary>
-        internal static int buTnKq(int index, bool foreground)
+        internal static int GetSgrCode(int index, bool foreground)
         {
             return (index < 8 ? 30 + index : 82 + index) + (foreground ? 0 : 10);
         }

@@ -10,7 +10,7 @@ namespace Rebex.TerminalEmulation
     {
         private readonly int _columns;
         private readonly int _rows;
-        private readonly bEktWr _screen;
+        private readonly ITerminalScreen _screen;
         private readonly VtFilter _filter = new VtFilter();
         private readonly byte[] _buffer = new byte[4096];
         private TerminalOptions _options = new TerminalOptions();
@@ -41,7 +41,7 @@ namespace Rebex.TerminalEmulation
             }
         }
 
-        internal bEktWr Screen
+        internal ITerminalScreen Screen
         {
             get { return _screen; }
         }
@@ -74,7 +74,7 @@ namespace Rebex.TerminalEmulation
             int count = _channel.Receive(_buffer, 0, _buffer.Length);
             char[] chars = new char[_decoder.GetCharCount(_buffer, 0, count)];
             _decoder.GetChars(_buffer, 0, count, chars, 0);
-            _screen.bNVhrT(AQWjGGZ.Normal);
+            _screen.bNVhrT(BufferingMode.Normal);
             try
             {
                 _screen.ByklbC(_filter.Filter(new string(chars)));
@@ -95,7 +95,7 @@ namespace Rebex.TerminalEmulation
             {
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    _screen.CeZLgNZ(stream, TerminalCaptureFormat.Text, TerminalCaptureOptions.None, null, bBvoEXZ.Buffer);
+                    _screen.CeZLgNZ(stream, TerminalCaptureFormat.Text, TerminalCaptureOptions.None, null, CaptureBuffer.Buffer);
                     return Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
