@@ -77,7 +77,7 @@ namespace BackupAgent.Tests
                 terminal.SendToServer("for i in $(seq 40); do echo x; done; echo end-$((6*7))\n");
                 WaitFor(() => { terminal.Process(100); return terminal.ScreenText.Contains("\nend-42"); });
                 object screen = typeof(VirtualTerminal).GetProperty("Screen", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(terminal);
-                MethodInfo capture = screen.GetType().GetMethod("CeZLgNZ");
+                MethodInfo capture = screen.GetType().GetMethod("Capture");
                 using (MemoryStream text = new MemoryStream())
                 {
                     capture.Invoke(screen, new object[] { text, TerminalCaptureFormat.Text, TerminalCaptureOptions.SaveHistory, null, Enum.ToObject(capture.GetParameters()[4].ParameterType, 0) });

@@ -64,7 +64,7 @@ namespace cYRlxwZ
 		{
 			_cursor = new Point(0, 0);
 			_foreIndex = 7;
-			this.nsVZRZ = TerminalPalette.Ansi;
+			this.Palette = TerminalPalette.Ansi;
 
 			_cells = new TerminalCell[0];
 			_cellsBack = new TerminalCell[0];
@@ -83,8 +83,8 @@ namespace cYRlxwZ
 		{
 			TerminalCell fill = new TerminalCell();
 			fill.Character = ' ';
-			fill.BackColor = this.ChsVEL;
-			fill.ForeColor = crWEavZ;
+			fill.BackColor = this.BackColor;
+			fill.ForeColor = ForeColor;
 			fill.Italic = false;
 			fill.Underline = ConsoleUnderline.None;
 			fill.Bold = false;
@@ -111,12 +111,12 @@ namespace cYRlxwZ
 		}
 
 
-		public void czwXoOZ()
+		public void Dispose()
 		{
 			DisposeBrushes();
 		}
 
-		public void AguntyZ(TerminalOptions options)
+		public void SetOptions(TerminalOptions options)
 		{
 			_options = options;
 		}
@@ -127,12 +127,12 @@ namespace cYRlxwZ
 		/// </summary>
 		/// <param name="width">New width in characters.</param>
 		/// <param name="height">New height in characters.</param>
-		public virtual void cfYITP(int width, int height)
+		public virtual void OnResizing(int width, int height)
 		{
 		}
 
 		// ==============================================================================
-		public void bQTEOi(int width, int height)
+		public void RequestResize(int width, int height)
 		{
 			object temp = this._sync;
 			BufferingMode mode;
@@ -143,22 +143,22 @@ namespace cYRlxwZ
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
 				mode = this._buffering;
-				this.biAeXvZ();
+				this.EndBuffering();
 			}
 			try
 			{
 				width = Math.Min(Math.Max(width, 8), 1024);
 				height = Math.Min(Math.Max(height, 6), 1024);
-				this.cfYITP(width, height);
+				this.OnResizing(width, height);
 			}
 			finally
 			{
-				this.bNVhrT(mode);
+				this.BeginBuffering(mode);
 			}
 		}
 
 
-		public void cENdMd(int width, int height)
+		public void Resize(int width, int height)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -235,7 +235,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets the colors used in the terminal.
 		/// </summary>
-		public TerminalPalette nsVZRZ
+		public TerminalPalette Palette
 		{
 			get { return this._palette; }
 
@@ -259,7 +259,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets color index for future printings.
 		/// </summary>
-		public int crWEavZ
+		public int ForeColor
 		{
 			get { return this._foreIndex; }
 			set { this._foreIndex = value; }
@@ -269,14 +269,14 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets background color for future printings.
 		/// </summary>
-		public int ChsVEL
+		public int BackColor
 		{
 			get { return this._backIndex; }
 			set { this._backIndex = value; }
 		}
 
 		// ==============================================================================
-		internal Color cxvPAA
+		internal Color EffectiveBackColor
 		{
 			get
 			{
@@ -296,7 +296,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets underline mode for future printings.
 		/// </summary>
-		public ConsoleUnderline cxVSkt
+		public ConsoleUnderline Underline
 		{
 			get { return this._underline; }
 			set { this._underline = value; }
@@ -306,7 +306,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets intensity for future printings.
 		/// </summary>
-		public TextIntensity BEvWUUZ
+		public TextIntensity Intensity
 		{
 			get { return this._intensity; }
 			set { this._intensity = value; }
@@ -316,7 +316,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets blink mode for future printings.
 		/// </summary>
-		public BlinkMode bnGJBwZ
+		public BlinkMode Blink
 		{
 			get { return this._blink; }
 			set { this._blink = value; }
@@ -326,7 +326,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets italic mode for future printings.
 		/// </summary>
-		public bool cQKssf
+		public bool Italic
 		{
 			get { return this._italic; }
 			set { this._italic = value; }
@@ -336,7 +336,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets first line index of scrolled area (0 is the first line).
 		/// </summary>
-		public int CqJPZM
+		public int ScrollAreaTop
 		{
 			get { return this._areaTop; }
 		}
@@ -345,7 +345,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets last line index of scrolled area (inclusive, 0 is the first line).
 		/// </summary>
-		public int bPYaKY
+		public int ScrollAreaBottom
 		{
 			get { return this._areaBottom - 1; }
 		}
@@ -357,7 +357,7 @@ namespace cYRlxwZ
 		/// <param name="areaTop">The index of the first line of this area.</param>
 		/// <param name="areaBottom">The index of the last line of this area (inclusive).</param>
 		/// <exception cref="TerminalException"></exception>
-		public void lOKzt(int areaTop, int areaBottom)
+		public void SetScrollArea(int areaTop, int areaBottom)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -393,7 +393,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets position of console window in history (0 is current top of this window, positive values jump to the history).
 		/// </summary>
-		public int CapZRRZ
+		public int ScrollPosition
 		{
 			get { return this._position; }
 		}
@@ -402,7 +402,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets number of lines available in the history.
 		/// </summary>
-		public int TXSAf
+		public int HistoryCount
 		{
 			get
 			{
@@ -420,7 +420,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Sets size of console history (0 is disabled).
 		/// </summary>
-		public int birdcm
+		public int HistorySize
 		{
 			set
 			{
@@ -467,7 +467,7 @@ namespace cYRlxwZ
 				else
 					width = _width - x;
 
-				this.AAjYIz(x, y + _position, width, 1);
+				this.InvalidateCells(x, y + _position, width, 1);
 			}
 		}
 
@@ -539,13 +539,13 @@ namespace cYRlxwZ
 
 			BufferingMode orig = this._buffering;
 			if (orig >= 0)
-				this.biAeXvZ();
+				this.EndBuffering();
 
 			_selection = NoSelection;
 			InvalidateRange(_selectionStart, _selectionEnd);
 
 			if (orig >= 0)
-				this.bNVhrT(orig);
+				this.BeginBuffering(orig);
 		}
 
 
@@ -558,7 +558,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets the last selected (copied) text.
 		/// </summary>
-		public string bYrwAwZ()
+		public string GetSelectedText()
 		{
 			bool linear;
 			object temp = this._sync;
@@ -651,14 +651,14 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Selects the word at the specified position.
 		/// </summary>
-		public void BztwJsZ(Point pos, bool selectWord)
+		public void Select(Point pos, bool blockMode)
 		{
 			object temp = this._sync;
 			lock (temp)
 			{
 				if (pos.Y < -_history.Count || pos.Y >= _height || pos.X < 0 || pos.X >= _width)
 				{
-					BztwJsZ(Point.Empty, Point.Empty, selectWord);
+					Select(Point.Empty, Point.Empty, blockMode);
 					return;
 				}
 
@@ -672,7 +672,7 @@ namespace cYRlxwZ
 
 					if (pos.X >= cells.Length)
 					{
-						BztwJsZ(Point.Empty, Point.Empty, selectWord);
+						Select(Point.Empty, Point.Empty, blockMode);
 						return;
 					}
 				}
@@ -700,7 +700,7 @@ namespace cYRlxwZ
 					end.X = x;
 				}
 
-				this.BztwJsZ(start, end, selectWord);
+				this.Select(start, end, blockMode);
 			}
 		}
 
@@ -708,7 +708,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Selects linear or block area between points specifies as "mouse coordinates".
 		/// </summary>
-		public void BztwJsZ(Point start, Point end, bool blockMode)
+		public void Select(Point start, Point end, bool blockMode)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -783,7 +783,7 @@ namespace cYRlxwZ
 				this._selectionStart = start;
 				this._selectionEnd = end;
 
-				cNTTMY();
+				RenderChanges();
 			}
 		}
 
@@ -794,7 +794,7 @@ namespace cYRlxwZ
 		/// Scrolls the console window.
 		/// </summary>
 		/// <param name="position">New position of console window (0 is the last line of console window).</param>
-		public void cFHaqSZ(int position)
+		public void ScrollTo(int position)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -811,23 +811,23 @@ namespace cYRlxwZ
 				int num = this._position - position;
 				this._position = position;
 
-				this.bQTvceZ();
+				this.InvalidateAll();
 
 				if (Math.Abs(num) >= _height)
 				{
-					AAjYIz(0, 0, this._width, _height);
+					InvalidateCells(0, 0, this._width, _height);
 				}
 				else if (num > 0)
 				{
-					AdlkelZ(0, num, this._width, _height - num, 0, 0);
-					this.AAjYIz(0, _height - num, this._width, num);
+					MoveViewArea(0, num, this._width, _height - num, 0, 0);
+					this.InvalidateCells(0, _height - num, this._width, num);
 				}
 				else
 				{
-					this.AdlkelZ(0, 0, this._width, _height + num, 0, -num);
-					this.AAjYIz(0, 0, this._width, -num);
+					this.MoveViewArea(0, 0, this._width, _height + num, 0, -num);
+					this.InvalidateCells(0, 0, this._width, -num);
 				}
-				this.cNTTMY();
+				this.RenderChanges();
 			}
 		}
 
@@ -837,7 +837,7 @@ namespace cYRlxwZ
 		/// </summary>
 		/// <param name="mode">Mode of buffering.</param>
 		/// <exception cref="TerminalException">Console is already buffering.</exception>
-		public void bNVhrT(BufferingMode mode)
+		public void BeginBuffering(BufferingMode mode)
 		{
 			if (mode == BufferingMode.Auto)
 				mode = BufferingMode.Normal;
@@ -897,7 +897,7 @@ namespace cYRlxwZ
 		/// Ends printing buffering and invalidates current console window.
 		/// </summary>
 		/// <exception cref="TerminalException">Console is not buffering.</exception>
-		public void biAeXvZ()
+		public void EndBuffering()
 		{
 			object temp = this._sync;
 			BufferingMode orig;
@@ -912,7 +912,7 @@ namespace cYRlxwZ
 
 				if (this._historyCountOriginal != this._history.Count)
 				{
-					this.bQTvceZ();
+					this.InvalidateAll();
 				}
 
 				if (orig <= (BufferingMode)1)
@@ -921,7 +921,7 @@ namespace cYRlxwZ
 					{
 						if (this._cursorVisible && (this._cursor.X < _width))
 						{
-							this.AAjYIz(this._cursor.X, this._cursor.Y + this._position, 1, 1);
+							this.InvalidateCells(this._cursor.X, this._cursor.Y + this._position, 1, 1);
 						}
 						if (this._cursorVisibleOriginal)
 						{
@@ -930,12 +930,12 @@ namespace cYRlxwZ
 							{
 								if (this._cursorOriginal.X < _width)
 								{
-									this.AAjYIz(this._cursorOriginal.X, this._cursorOriginal.Y + this._position, 1, 1);
+									this.InvalidateCells(this._cursorOriginal.X, this._cursorOriginal.Y + this._position, 1, 1);
 								}
 							}
 						}
 
-						this.cNTTMY();
+						this.RenderChanges();
 					}
 				}
 				else
@@ -954,7 +954,7 @@ namespace cYRlxwZ
 							int remaining = this._height - this._scrolled;
 
 							Array.Copy(this._original, copypos, this._original, 0, length - copypos);
-							this.AdlkelZ(0, this._scrolled, this._width, remaining, 0, 0);
+							this.MoveViewArea(0, this._scrolled, this._width, remaining, 0, 0);
 						}
 
 						orig_selStart = this._selectionStart.Y * _width + this._selectionStart.X;
@@ -1030,7 +1030,7 @@ namespace cYRlxwZ
 							{
 								// switch to another state
 								if (!common)
-									AAjYIz(startCol, y, x - startCol, 1);
+									InvalidateCells(startCol, y, x - startCol, 1);
 
 								common = equal;
 								startCol = x;
@@ -1038,7 +1038,7 @@ namespace cYRlxwZ
 						}
 					}
 
-					this.cNTTMY();
+					this.RenderChanges();
 				}
 			}
 		}
@@ -1048,14 +1048,14 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Invalidates entire view.
 		/// </summary>
-		internal virtual void bQTvceZ()
+		internal virtual void InvalidateAll()
 		{ }
 
 		// ==============================================================================
 		/// <summary>
 		/// Happens when changes are to be rendered.
 		/// </summary>
-		internal virtual void cNTTMY()
+		internal virtual void RenderChanges()
 		{ }
 
 
@@ -1068,7 +1068,7 @@ namespace cYRlxwZ
 		/// <param name="y">The top position of the rectangle.</param>
 		/// <param name="width">The width of the rectangle.</param>
 		/// <param name="height">The height of the rectangle.</param>
-		internal virtual void AAjYIz(int x, int y, int width, int height)
+		internal virtual void InvalidateCells(int x, int y, int width, int height)
 		{ }
 
 		// ==============================================================================
@@ -1080,7 +1080,7 @@ namespace cYRlxwZ
 		/// <param name="y">The top position of the rectangle.</param>
 		/// <param name="width">The width of the rectangle.</param>
 		/// <param name="height">The height of the rectangle.</param>
-		internal virtual void BjeZCe(int x, int y, int width, int height)
+		internal virtual void InvalidateCellsExpanded(int x, int y, int width, int height)
 		{ }
 
 		// ==============================================================================
@@ -1093,7 +1093,7 @@ namespace cYRlxwZ
 		/// <param name="height">The height of the rectangle.</param>
 		/// <param name="destX">The destination for left position of the rectangle.</param>
 		/// <param name="destY">The destination for top position of the rectangle.</param>
-		internal virtual void AdlkelZ(int x, int y, int width, int height, int destX, int destY)
+		internal virtual void MoveViewArea(int x, int y, int width, int height, int destX, int destY)
 		{ }
 
 
@@ -1176,7 +1176,7 @@ namespace cYRlxwZ
 		/// <param name="y">The top position of the rectangle.</param>
 		/// <param name="width">The width of the rectangle.</param>
 		/// <param name="height">The height of the rectangle.</param>
-		public void AydqFdZ(int x, int y, int width, int height)
+		public void ClearArea(int x, int y, int width, int height)
 		{
 			if (!IsValidArea(x, y, width, height))
 				return;
@@ -1189,8 +1189,8 @@ namespace cYRlxwZ
 
 				if (this._buffering <= (BufferingMode)1)
 				{
-					this.cNTTMY();
-					this.BjeZCe(x, y + this._position, width, height);
+					this.RenderChanges();
+					this.InvalidateCellsExpanded(x, y + this._position, width, height);
 					if (this._buffering <= (BufferingMode)0)
 					{
 						this.ShowCursor();
@@ -1224,7 +1224,7 @@ namespace cYRlxwZ
 			// clear whole area at once
 			if (invalid.IsEmpty)
 			{
-				AydqFdZ(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+				ClearArea(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 				return;
 			}
 
@@ -1238,7 +1238,7 @@ namespace cYRlxwZ
 			{
 				Rectangle rect = Rectangle.Intersect(_rectangles[i], rectangle);
 				if (!rect.IsEmpty)
-					AydqFdZ(rect.X, rect.Y, rect.Width, rect.Height);
+					ClearArea(rect.X, rect.Y, rect.Width, rect.Height);
 			}
 		}
 
@@ -1253,7 +1253,7 @@ namespace cYRlxwZ
 		/// <param name="x2">The destination for left position of the rectangle.</param>
 		/// <param name="y2">The destination for top position of the rectangle.</param>
 		/// <exception cref="TerminalException">Cannot perform the operation because the screen buffer is not locked.</exception>
-		public void luCsnZ(int x, int y, int width, int height, int x2, int y2)
+		public void MoveArea(int x, int y, int width, int height, int x2, int y2)
 		{
 			if (!IsValidArea(x, y, width, height))
 				return;
@@ -1282,7 +1282,7 @@ namespace cYRlxwZ
 				}
 				else
 				{
-					cNTTMY();
+					RenderChanges();
 
 					// if not buffering, hide cursor
 					if (this._buffering <= (BufferingMode)0)
@@ -1302,18 +1302,18 @@ namespace cYRlxwZ
 							int invalidhei = Math.Min(Math.Max(0, Math.Max(first.Bottom, second.Bottom) - height2), height);
 							int moveHei = height - invalidhei;
 							if (invalidhei < height)
-								this.AdlkelZ(x, y + this._position, width, moveHei, x2, y2 + this._position);
+								this.MoveViewArea(x, y + this._position, width, moveHei, x2, y2 + this._position);
 							if (invalidhei > 0)
-								AAjYIz(x2, y2 + this._position + height - invalidhei, width, invalidhei);
+								InvalidateCells(x2, y2 + this._position + height - invalidhei, width, invalidhei);
 						}
 					}
 					else
 					{
-						this.AdlkelZ(x, y + this._position, width, height, x2, y2 + this._position);
+						this.MoveViewArea(x, y + this._position, width, height, x2, y2 + this._position);
 					}
 
 					this.ClearDifference(first, intersection);
-					this.cNTTMY();
+					this.RenderChanges();
 
 					// if not buffering, show cursor
 					if (this._buffering <= (BufferingMode)0)
@@ -1358,7 +1358,7 @@ namespace cYRlxwZ
 		{
 			if (this._areaTop != 0 || this._areaBottom != _height)
 			{
-				this.luCsnZ(0, this._areaTop + 1, this._width, this._areaBottom - this._areaTop - 1, 0, this._areaTop);
+				this.MoveArea(0, this._areaTop + 1, this._width, this._areaBottom - this._areaTop - 1, 0, this._areaTop);
 				this._cursor.Y--;
 				return;
 			}
@@ -1366,7 +1366,7 @@ namespace cYRlxwZ
 			bool invalidate = false;
 			if (_buffering <= (BufferingMode)1)
 			{
-				this.cNTTMY();
+				this.RenderChanges();
 				invalidate = true;
 			}
 			else if (_scrolled == 0)
@@ -1379,8 +1379,8 @@ namespace cYRlxwZ
 				this._cursorVisibleOriginal = false;
 				bool visible = this._cursorVisible;
 				this._cursorVisible = false;
-				this.AAjYIz(this._cursorOriginal.X, this._cursorOriginal.Y + this._position, 1, 1);
-				this.cNTTMY();
+				this.InvalidateCells(this._cursorOriginal.X, this._cursorOriginal.Y + this._position, 1, 1);
+				this.RenderChanges();
 				this._cursorVisible = visible;
 			}
 
@@ -1403,8 +1403,8 @@ namespace cYRlxwZ
 				{
 					this._cursor.Y--;
 					this.ScrollSelection(1);
-					this.AdlkelZ(0, 1, this._width, _height - 1, 0, 0);
-					this.BjeZCe(0, _height - 1, this._width, 1);
+					this.MoveViewArea(0, 1, this._width, _height - 1, 0, 0);
+					this.InvalidateCellsExpanded(0, _height - 1, this._width, 1);
 
 					if (this._buffering < (BufferingMode)1)
 						this.ShowCursor();
@@ -1437,19 +1437,19 @@ namespace cYRlxwZ
 		/// Clears character screen (background color is applied) and optionally the backlog,
 		/// cursor moves to the left upper corner.
 		/// </summary>
-		public void APypHG(bool scrollback)
+		public void Clear(bool scrollback)
 		{
 			object temp = this._sync;
 			lock (temp)
 			{
-				this.bfwNkVZ(0, 0);
-				this.AydqFdZ(0, 0, _width, _height);
+				this.SetCursorPosition(0, 0);
+				this.ClearArea(0, 0, _width, _height);
 
 				if (scrollback)
 				{
 					ClearSelection();
 					this._history.Clear();
-					this.cFHaqSZ(0);
+					this.ScrollTo(0);
 				}
 			}
 		}
@@ -1461,7 +1461,7 @@ namespace cYRlxwZ
 		/// <param name="bufferType">New buffer.</param>
 		/// <param name="clear">Determines if the buffer should be cleared.</param>
 		/// <exception cref="TerminalException">Cannot perform the operation because the screen buffer is not locked.</exception>
-		public void NgllG(ScreenBufferType bufferType, bool clear)
+		public void SwitchBuffer(ScreenBufferType bufferType, bool clear)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -1482,15 +1482,15 @@ namespace cYRlxwZ
 						BufferingMode orig = this._buffering;
 						if (orig <= (BufferingMode)1)
 						{
-							biAeXvZ();
+							EndBuffering();
 							ClearSelection();
-							bNVhrT(BufferingMode.Normal);
+							BeginBuffering(BufferingMode.Normal);
 						}
 						else if ((_scrolled > 0 && _scrolled < _height) || _selection >= 0)
 						{
-							biAeXvZ();
+							EndBuffering();
 							ClearSelection();
-							bNVhrT(orig);
+							BeginBuffering(orig);
 						}
 
 						// invalidates history
@@ -1516,7 +1516,7 @@ namespace cYRlxwZ
 						}
 
 						if (historyChanged)
-							bQTvceZ();
+							InvalidateAll();
 
 
 						// switch to new buffer
@@ -1539,7 +1539,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets horizontal position of cursor inside console window.
 		/// </summary>
-		public int bLWsjDZ
+		public int CursorX
 		{
 			get
 			{
@@ -1557,7 +1557,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets vertical position of cursor inside console window.
 		/// </summary>
-		public int AAnerBZ
+		public int CursorY
 		{
 			get { return this._cursor.Y; }
 		}
@@ -1566,7 +1566,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets or sets value determining if the cursor is visible or not.
 		/// </summary>
-		public bool lCvNnZ
+		public bool CursorVisible
 		{
 			get { return this._cursorVisible; }
 			set
@@ -1581,7 +1581,7 @@ namespace cYRlxwZ
 					this._cursorVisible = value;
 					if (this._buffering <= (BufferingMode)0)
 					{
-						this.AAjYIz(this._cursor.X, this._cursor.Y + this._position, 1, 1);
+						this.InvalidateCells(this._cursor.X, this._cursor.Y + this._position, 1, 1);
 					}
 				}
 			}
@@ -1598,8 +1598,8 @@ namespace cYRlxwZ
 				this._cursorVisible = false;
 				if (this._cursor.X < _width)
 				{
-					this.AAjYIz(this._cursor.X, this._cursor.Y + this._position, 1, 1);
-					this.cNTTMY();
+					this.InvalidateCells(this._cursor.X, this._cursor.Y + this._position, 1, 1);
+					this.RenderChanges();
 				}
 				this._cursorVisible = true;
 			}
@@ -1613,8 +1613,8 @@ namespace cYRlxwZ
 		{
 			if (this._cursorVisible)
 			{
-				this.AAjYIz(this._cursor.X, this._cursor.Y + this._position, 1, 1);
-				this.cNTTMY();
+				this.InvalidateCells(this._cursor.X, this._cursor.Y + this._position, 1, 1);
+				this.RenderChanges();
 			}
 		}
 
@@ -1622,7 +1622,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets height of the terminal in characters.
 		/// </summary>
-		public int byGiNX
+		public int Height
 		{
 			get { return _height; }
 		}
@@ -1631,7 +1631,7 @@ namespace cYRlxwZ
 		/// <summary>
 		/// Gets width of the terminal in characters.
 		/// </summary>
-		public int BpXbGj
+		public int Width
 		{
 			get { return _width; }
 		}
@@ -1641,7 +1641,7 @@ namespace cYRlxwZ
 		/// Gets buffer of terminal characters and attributes. 
 		/// Buffer is array with size of height * width.
 		/// </summary>
-		public TerminalCell[] wuJJPZ
+		public TerminalCell[] Cells
 		{
 			get { return _cells; }
 		}
@@ -1652,7 +1652,7 @@ namespace cYRlxwZ
 		/// </summary>
 		/// <param name="x">The horizontal position of the cursor in characters.</param>
 		/// <param name="y">The vertical position of the cursor in characters.</param>
-		public void bfwNkVZ(int x, int y)
+		public void SetCursorPosition(int x, int y)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -1663,8 +1663,8 @@ namespace cYRlxwZ
 				this._cursor.Y = Math.Max(Math.Min(y, _height - 1), 0);
 				if (this._cursorVisible && this._buffering <= (BufferingMode)0)
 				{
-					this.AAjYIz(oldX, oldY + this._position, 1, 1);
-					this.AAjYIz(this._cursor.X, this._cursor.Y + this._position, 1, 1);
+					this.InvalidateCells(oldX, oldY + this._position, 1, 1);
+					this.InvalidateCells(this._cursor.X, this._cursor.Y + this._position, 1, 1);
 				}
 			}
 		}
@@ -1684,7 +1684,7 @@ namespace cYRlxwZ
 
 			if ((this._buffering <= (BufferingMode)1) && (invalW2 >= invalW1))
 			{
-				this.AAjYIz(invalW1, this._cursor.Y + this._position, invalW2 - invalW1 + 1, 1);
+				this.InvalidateCells(invalW1, this._cursor.Y + this._position, invalW2 - invalW1 + 1, 1);
 			}
 
 			if (ch != '\n')
@@ -1719,7 +1719,7 @@ namespace cYRlxwZ
 		/// </summary>
 		/// <param name="text">The string to write.</param>
 		/// <exception cref="TerminalException">Cannot perform the operation because the screen buffer is not locked.</exception>
-		public void ByklbC(string text)
+		public void Write(string text)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -1786,7 +1786,7 @@ namespace cYRlxwZ
 							if (this._buffering <= (BufferingMode)1)
 							{
 								if (invalW2 > invalW1)
-									this.AAjYIz(invalW1, this._cursor.Y + this._position, invalW2 - invalW1, 1);
+									this.InvalidateCells(invalW1, this._cursor.Y + this._position, invalW2 - invalW1, 1);
 								invalW1 = _width - 1;
 								if (!hideCursor)
 									invalW2 = invalW1;
@@ -1888,11 +1888,11 @@ namespace cYRlxwZ
 
 				if ((this._buffering <= (BufferingMode)1) && (invalW2 > invalW1))
 				{
-					this.AAjYIz(invalW1, this._cursor.Y + this._position, invalW2 - invalW1, 1);
+					this.InvalidateCells(invalW1, this._cursor.Y + this._position, invalW2 - invalW1, 1);
 				}
 				if (this._buffering <= (BufferingMode)0)
 				{
-					this.cNTTMY();
+					this.RenderChanges();
 				}
 			}
 		}
@@ -1905,7 +1905,7 @@ namespace cYRlxwZ
 		/// <param name="font">The terminal font to use.</param>
 		/// <returns>Rendered bitmap image of current terminal state.</returns>
 		[SecurityPermission(SecurityAction.LinkDemand, Flags=SecurityPermissionFlag.UnmanagedCode)]
-		public Bitmap BhNBOiZ(TerminalFont font)
+		public Bitmap DrawToBitmap(TerminalFont font)
 		{
 			object temp = this._sync;
 			Bitmap graphDevice;
@@ -1915,7 +1915,7 @@ namespace cYRlxwZ
 				Graphics g = Graphics.FromImage(bitmap);
 				try
 				{
-					this.DaDvz(g, font, 0, 0, this._width, this._height);
+					this.Draw(g, font, 0, 0, this._width, this._height);
 				}
 				finally
 				{
@@ -1940,7 +1940,7 @@ namespace cYRlxwZ
 		/// <param name="width">The width of the displayed area (in characters).</param>
 		/// <param name="height">The height of the displayed area (in characters).</param>
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
-		public void DaDvz(Graphics g, TerminalFont font, int x, int y, int width, int height)
+		public void Draw(Graphics g, TerminalFont font, int x, int y, int width, int height)
 		{
 			object temp = this._sync;
 			lock (temp)
@@ -2543,7 +2543,7 @@ namespace cYRlxwZ
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
 		private void CaptureImage(Stream output, TerminalFont font, ImageFormat format)
 		{
-			using (Bitmap bitmap = BhNBOiZ(font))
+			using (Bitmap bitmap = DrawToBitmap(font))
 			{
 				bitmap.Save(output, format);
 			}
@@ -2559,7 +2559,7 @@ namespace cYRlxwZ
 		/// <param name="font">Font to use when rendering to an image.</param>
 		/// <param name="buffer">Select buffer to capture.</param>
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
-		public void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, CaptureBuffer buffer)
+		public void Capture(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, CaptureBuffer buffer)
 		{
 			TerminalCell[] cells;
 			object temp = this._sync;

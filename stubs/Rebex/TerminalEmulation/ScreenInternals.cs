@@ -12,13 +12,13 @@ namespace cYRlxwZ
     /// </summary>
     internal interface ITerminalScreen
     {
-        void AguntyZ(TerminalOptions options);
-        void bNVhrT(BufferingMode mode);
-        void biAeXvZ();
-        void ByklbC(string text);
-        void DaDvz(Graphics g, TerminalFont font, int x, int y, int width, int height);
-        void CeZLgNZ(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, CaptureBuffer buffer);
-        void czwXoOZ();
+        void SetOptions(TerminalOptions options);
+        void BeginBuffering(BufferingMode mode);
+        void EndBuffering();
+        void Write(string text);
+        void Draw(Graphics g, TerminalFont font, int x, int y, int width, int height);
+        void Capture(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, CaptureBuffer buffer);
+        void Dispose();
     }
 
     /// <summary>

@@ -95,7 +95,7 @@ namespace Rebex.TerminalEmulation
         {
             base.OnPaint(e);
             if (_terminal != null)
-                _terminal.Screen.DaDvz(e.Graphics, _font, 0, 0, ClientSize.Width / _font.Width + 1, ClientSize.Height / _font.Height + 1);
+                _terminal.Screen.Draw(e.Graphics, _font, 0, 0, ClientSize.Width / _font.Width + 1, ClientSize.Height / _font.Height + 1);
         }
 
         protected override void Dispose(bool disposing)

@@ -26,7 +26,7 @@ namespace Rebex.TerminalEmulation
             _columns = columns;
             _rows = rows;
             _screen = new CCwPSSZ(columns, rows);
-            _screen.AguntyZ(_options);
+            _screen.SetOptions(_options);
         }
 
         public TerminalOptions Options
@@ -37,7 +37,7 @@ namespace Rebex.TerminalEmulation
                 if (value == null)
                     throw new ArgumentNullException("value");
                 _options = value;
-                _screen.AguntyZ(value);
+                _screen.SetOptions(value);
             }
         }
 
@@ -74,14 +74,14 @@ namespace Rebex.TerminalEmulation
             int count = _channel.Receive(_buffer, 0, _buffer.Length);
             char[] chars = new char[_decoder.GetCharCount(_buffer, 0, count)];
             _decoder.GetChars(_buffer, 0, count, chars, 0);
-            _screen.bNVhrT(BufferingMode.Normal);
+            _screen.BeginBuffering(BufferingMode.Normal);
             try
             {
-                _screen.ByklbC(_filter.Filter(new string(chars)));
+                _screen.Write(_filter.Filter(new string(chars)));
             }
             finally
             {
-                _screen.biAeXvZ();
+                _screen.EndBuffering();
             }
             return result;
         }
@@ -95,7 +95,7 @@ namespace Rebex.TerminalEmulation
             {
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    _screen.CeZLgNZ(stream, TerminalCaptureFormat.Text, TerminalCaptureOptions.None, null, CaptureBuffer.Buffer);
+                    _screen.Capture(stream, TerminalCaptureFormat.Text, TerminalCaptureOptions.None, null, CaptureBuffer.Buffer);
                     return Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
@@ -105,7 +105,7 @@ namespace Rebex.TerminalEmulation
         {
             if (_channel != null)
                 _channel.Close();
-            _screen.czwXoOZ();
+            _screen.Dispose();
         }
     }
 }
