@@ -1,13 +1,12 @@
-// Stand-in for the terminal library's internal screen types that cYRlxwZ.CCwPSSZ derives from and uses (buffering, buffers, attributes, brush, device-context settings).
+// Stand-in for the terminal library's internal screen types that TerminalScreen derives from and uses (buffering, buffers, attributes, brush, device-context settings).
 using System;
 using System.Drawing;
 using System.IO;
-using Rebex.TerminalEmulation;
 
-namespace cYRlxwZ
+namespace Rebex.TerminalEmulation
 {
     /// <summary>
-    /// A terminal screen as VirtualTerminal and TerminalControl use it; CCwPSSZ overrides and calls nothing of it
+    /// A terminal screen as VirtualTerminal and TerminalControl use it; TerminalScreen overrides and calls nothing of it
     /// and implements these members with its own public ones.
     /// </summary>
     internal interface ITerminalScreen
@@ -22,7 +21,7 @@ namespace cYRlxwZ
     }
 
     /// <summary>
-    /// Buffering mode of a locked screen; CCwPSSZ takes -1 as unlocked and compares levels 1 and 2 by number
+    /// Buffering mode of a locked screen; TerminalScreen takes -1 as unlocked and compares levels 1 and 2 by number
     /// (1: cursor drawn at the end, 2 and up: the changed cells found by comparing with the state at locking).
     /// </summary>
     internal enum BufferingMode

@@ -1,4 +1,4 @@
-// Stand-in (plain) for Rebex.TerminalEmulation.TerminalControl: a control showing a shell channel's output, without escape sequences, on the screen cYRlxwZ.CCwPSSZ, and sending typed keys to it.
+// Stand-in (plain) for Rebex.TerminalEmulation.TerminalControl: a control showing a shell channel's output, without escape sequences, on the screen TerminalScreen, and sending typed keys to it.
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -1,4 +1,4 @@
-// Stand-in for the option enums of Rebex.TerminalEmulation that TerminalOptions, CCwPSSZ and SshShellChannel use (members those callers name; each first member is the default).
+// Stand-in for the option enums of Rebex.TerminalEmulation that TerminalOptions, TerminalScreen and SshShellChannel use (members those callers name; each first member is the default).
 using System;
 
 namespace Rebex.TerminalEmulation

@@ -1,7 +1,6 @@
 // Stand-in for Rebex.TerminalEmulation.TerminalFont: a fixed-pitch font that draws a terminal screen's character cells through System.Drawing.
 using System;
 using System.Drawing;
-using cYRlxwZ;
 
 namespace Rebex.TerminalEmulation
 {

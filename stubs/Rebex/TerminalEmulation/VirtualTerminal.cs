@@ -1,8 +1,7 @@
-// Stand-in for Rebex.TerminalEmulation.VirtualTerminal: a shell channel's output (without escape sequences) written to a screen (cYRlxwZ.CCwPSSZ) read back as text.
+// Stand-in for Rebex.TerminalEmulation.VirtualTerminal: a shell channel's output (without escape sequences) written to a screen (TerminalScreen) read back as text.
 using System;
 using System.IO;
 using System.Text;
-using cYRlxwZ;
 
 namespace Rebex.TerminalEmulation
 {
@@ -25,7 +24,7 @@ namespace Rebex.TerminalEmulation
                 throw ExceptionHelper.ArgumentOutOfRange("rows", rows, "Argument is out of range of valid values.");
             _columns = columns;
             _rows = rows;
-            _screen = new CCwPSSZ(columns, rows);
+            _screen = new TerminalScreen(columns, rows);
             _screen.SetOptions(_options);
         }
 

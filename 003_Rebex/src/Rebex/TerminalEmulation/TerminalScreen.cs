@@ -5,11 +5,10 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Security.Permissions;
 using System.Text;
-using Rebex.TerminalEmulation;
 
-namespace cYRlxwZ
+namespace Rebex.TerminalEmulation
 {
-	internal class CCwPSSZ : ITerminalScreen
+	internal class TerminalScreen : ITerminalScreen
 	{
 		private const TextSelectionMode NoSelection = (TextSelectionMode)(-1);
 
@@ -60,7 +59,7 @@ namespace cYRlxwZ
 		private ColorBrush[] _brushes = new ColorBrush[16];
 		private Rectangle[] _rectangles = new Rectangle[4];
 
-		public CCwPSSZ(int width, int height)
+		public TerminalScreen(int width, int height)
 		{
 			_cursor = new Point(0, 0);
 			_foreIndex = 7;
