@@ -133,11 +133,10 @@ namespace Rebex.TerminalEmulation
 		// ==============================================================================
 		public void RequestResize(int width, int height)
 		{
-			object temp = this._sync;
 			BufferingMode mode;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering < (BufferingMode)0)
+				if (this._buffering < BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -159,10 +158,9 @@ namespace Rebex.TerminalEmulation
 
 		public void Resize(int width, int height)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering >= (BufferingMode)0)
+				if (this._buffering >= BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -358,8 +356,7 @@ namespace Rebex.TerminalEmulation
 		/// <exception cref="TerminalException"></exception>
 		public void SetScrollArea(int areaTop, int areaBottom)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				if (areaBottom <= areaTop && areaBottom != -1)
 				{
@@ -405,13 +402,10 @@ namespace Rebex.TerminalEmulation
 		{
 			get
 			{
-				int count;
-				object temp = this._sync;
-				lock (temp)
+				lock (this._sync)
 				{
-					count = Math.Min(this._history.Count, this._historyMax);
+					return Math.Min(this._history.Count, this._historyMax);
 				}
-				return count;
 			}
 		}
 
@@ -423,7 +417,7 @@ namespace Rebex.TerminalEmulation
 		{
 			set
 			{
-				if (this._buffering >= (BufferingMode)0)
+				if (this._buffering >= BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -560,8 +554,7 @@ namespace Rebex.TerminalEmulation
 		public string GetSelectedText()
 		{
 			bool linear;
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				if (_selection < 0)
 				{
@@ -652,8 +645,7 @@ namespace Rebex.TerminalEmulation
 		/// </summary>
 		public void Select(Point pos, bool blockMode)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				if (pos.Y < -_history.Count || pos.Y >= _height || pos.X < 0 || pos.X >= _width)
 				{
@@ -709,10 +701,9 @@ namespace Rebex.TerminalEmulation
 		/// </summary>
 		public void Select(Point start, Point end, bool blockMode)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering >= (BufferingMode)0)
+				if (this._buffering >= BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -795,10 +786,9 @@ namespace Rebex.TerminalEmulation
 		/// <param name="position">New position of console window (0 is the last line of console window).</param>
 		public void ScrollTo(int position)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering >= (BufferingMode)0)
+				if (this._buffering >= BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -841,10 +831,9 @@ namespace Rebex.TerminalEmulation
 			if (mode == BufferingMode.Auto)
 				mode = BufferingMode.Normal;
 
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering >= (BufferingMode)0)
+				if (this._buffering >= BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
@@ -898,11 +887,10 @@ namespace Rebex.TerminalEmulation
 		/// <exception cref="TerminalException">Console is not buffering.</exception>
 		public void EndBuffering()
 		{
-			object temp = this._sync;
 			BufferingMode orig;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering < (BufferingMode)0)
+				if (this._buffering < BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -1180,8 +1168,7 @@ namespace Rebex.TerminalEmulation
 			if (!IsValidArea(x, y, width, height))
 				return;
 
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				this.ClearSelection();
 				this.FillEmpty(x, y, width, height);
@@ -1190,7 +1177,7 @@ namespace Rebex.TerminalEmulation
 				{
 					this.RenderChanges();
 					this.InvalidateCellsExpanded(x, y + this._position, width, height);
-					if (this._buffering <= (BufferingMode)0)
+					if (this._buffering <= BufferingMode.Normal)
 					{
 						this.ShowCursor();
 					}
@@ -1264,10 +1251,9 @@ namespace Rebex.TerminalEmulation
 			Rectangle second = new Rectangle(x2, y2, width, height);
 			Rectangle intersection = Rectangle.Intersect(first, second);
 
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering < (BufferingMode)0)
+				if (this._buffering < BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -1284,7 +1270,7 @@ namespace Rebex.TerminalEmulation
 					RenderChanges();
 
 					// if not buffering, hide cursor
-					if (this._buffering <= (BufferingMode)0)
+					if (this._buffering <= BufferingMode.Normal)
 					{
 						HideCursor();
 					}
@@ -1315,7 +1301,7 @@ namespace Rebex.TerminalEmulation
 					this.RenderChanges();
 
 					// if not buffering, show cursor
-					if (this._buffering <= (BufferingMode)0)
+					if (this._buffering <= BufferingMode.Normal)
 					{
 						this.ShowCursor();
 					}
@@ -1438,8 +1424,7 @@ namespace Rebex.TerminalEmulation
 		/// </summary>
 		public void Clear(bool scrollback)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				this.SetCursorPosition(0, 0);
 				this.ClearArea(0, 0, _width, _height);
@@ -1462,10 +1447,9 @@ namespace Rebex.TerminalEmulation
 		/// <exception cref="TerminalException">Cannot perform the operation because the screen buffer is not locked.</exception>
 		public void SwitchBuffer(ScreenBufferType bufferType, bool clear)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering < (BufferingMode)0)
+				if (this._buffering < BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -1542,13 +1526,10 @@ namespace Rebex.TerminalEmulation
 		{
 			get
 			{
-				int x;
-				object temp = this._sync;
-				lock (temp)
+				lock (this._sync)
 				{
-					x = Math.Min(this._cursor.X, this._width - 1);
+					return Math.Min(this._cursor.X, this._width - 1);
 				}
-				return x;
 			}
 		}
 
@@ -1570,15 +1551,14 @@ namespace Rebex.TerminalEmulation
 			get { return this._cursorVisible; }
 			set
 			{
-				object temp = this._sync;
-				lock (temp)
+				lock (this._sync)
 				{
 					if (this._cursorVisible == value)
 					{
 						return;
 					}
 					this._cursorVisible = value;
-					if (this._buffering <= (BufferingMode)0)
+					if (this._buffering <= BufferingMode.Normal)
 					{
 						this.InvalidateCells(this._cursor.X, this._cursor.Y + this._position, 1, 1);
 					}
@@ -1653,14 +1633,13 @@ namespace Rebex.TerminalEmulation
 		/// <param name="y">The vertical position of the cursor in characters.</param>
 		public void SetCursorPosition(int x, int y)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				int oldX = this._cursor.X;
 				int oldY = this._cursor.Y;
 				this._cursor.X = Math.Max(Math.Min(x, _width - 1), 0);
 				this._cursor.Y = Math.Max(Math.Min(y, _height - 1), 0);
-				if (this._cursorVisible && this._buffering <= (BufferingMode)0)
+				if (this._cursorVisible && this._buffering <= BufferingMode.Normal)
 				{
 					this.InvalidateCells(oldX, oldY + this._position, 1, 1);
 					this.InvalidateCells(this._cursor.X, this._cursor.Y + this._position, 1, 1);
@@ -1720,10 +1699,9 @@ namespace Rebex.TerminalEmulation
 		/// <exception cref="TerminalException">Cannot perform the operation because the screen buffer is not locked.</exception>
 		public void Write(string text)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
-				if (this._buffering < (BufferingMode)0)
+				if (this._buffering < BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is not locked.");
 				}
@@ -1889,7 +1867,7 @@ namespace Rebex.TerminalEmulation
 				{
 					this.InvalidateCells(invalW1, this._cursor.Y + this._position, invalW2 - invalW1, 1);
 				}
-				if (this._buffering <= (BufferingMode)0)
+				if (this._buffering <= BufferingMode.Normal)
 				{
 					this.RenderChanges();
 				}
@@ -1906,9 +1884,7 @@ namespace Rebex.TerminalEmulation
 		[SecurityPermission(SecurityAction.LinkDemand, Flags=SecurityPermissionFlag.UnmanagedCode)]
 		public Bitmap DrawToBitmap(TerminalFont font)
 		{
-			object temp = this._sync;
-			Bitmap graphDevice;
-			lock (temp)
+			lock (this._sync)
 			{
 				Bitmap bitmap = new Bitmap(_width * font.Width, _height * font.Height);
 				Graphics g = Graphics.FromImage(bitmap);
@@ -1920,12 +1896,11 @@ namespace Rebex.TerminalEmulation
 				{
 					if (g != null)
 					{
-						((IDisposable)g).Dispose();
+						g.Dispose();
 					}
 				}
-				graphDevice = bitmap;
+				return bitmap;
 			}
-			return graphDevice;
 		}
 
 		// ==============================================================================
@@ -1941,8 +1916,7 @@ namespace Rebex.TerminalEmulation
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
 		public void Draw(Graphics g, TerminalFont font, int x, int y, int width, int height)
 		{
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				ColorBrush fontBack = this._brushes[0];
 
@@ -2006,7 +1980,7 @@ namespace Rebex.TerminalEmulation
 						}
 
 						// additional rendering for cursor and selection
-						bool hasCursor = this._cursorVisible && (this._buffering <= (BufferingMode)0) && ypos == this._cursor.Y + this._position;
+						bool hasCursor = this._cursorVisible && (this._buffering <= BufferingMode.Normal) && ypos == this._cursor.Y + this._position;
 
 						int startSelection = _width;
 						int endSelection = -1;
@@ -2256,8 +2230,7 @@ namespace Rebex.TerminalEmulation
 				throw new ArgumentNullException("cells");
 			}
 			#endregion
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				StreamWriter writer = new StreamWriter(output);
 				ArrayList lines = new ArrayList();
@@ -2313,8 +2286,7 @@ namespace Rebex.TerminalEmulation
 				throw new ArgumentNullException("cells");
 			}
 			#endregion
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				StreamWriter writer = new StreamWriter(output);
 				if (lockSize)
@@ -2427,8 +2399,7 @@ namespace Rebex.TerminalEmulation
 				throw new ArgumentNullException("cells");
 			}
 			#endregion
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				StreamWriter writer = new StreamWriter(output);
 				writer.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -2561,13 +2532,12 @@ namespace Rebex.TerminalEmulation
 		public void Capture(Stream output, TerminalCaptureFormat format, TerminalCaptureOptions captureOptions, TerminalFont font, CaptureBuffer buffer)
 		{
 			TerminalCell[] cells;
-			object temp = this._sync;
-			lock (temp)
+			lock (this._sync)
 			{
 				if (output == null)
 					throw new ArgumentNullException("output");
 
-				if (this._buffering >= (BufferingMode)0)
+				if (this._buffering >= BufferingMode.Normal)
 				{
 					throw new TerminalException(TerminalExceptionStatus.ProcessingError, "Cannot perform the operation because the screen buffer is locked.");
 				}
