@@ -425,15 +425,15 @@ namespace Rebex.TerminalEmulation
 				{
 					return;
 				}
-				int num = this._historyMax = value;
+				int maxLines = this._historyMax = value;
 				if (this._activeBuffer == ScreenBufferType.Alternate)
 				{
-					num += this._height;
+					maxLines += this._height;
 				}
-				if (this._history.Count > num)
+				if (this._history.Count > maxLines)
 				{
 					this.ClearSelection();
-					this._history.RemoveRange(num, this._history.Count - num);
+					this._history.RemoveRange(maxLines, this._history.Count - maxLines);
 				}
 			}
 		}
@@ -797,24 +797,24 @@ namespace Rebex.TerminalEmulation
 				{
 					return;
 				}
-				int num = this._position - position;
+				int delta = this._position - position;
 				this._position = position;
 
 				this.InvalidateAll();
 
-				if (Math.Abs(num) >= _height)
+				if (Math.Abs(delta) >= _height)
 				{
 					InvalidateCells(0, 0, this._width, _height);
 				}
-				else if (num > 0)
+				else if (delta > 0)
 				{
-					MoveViewArea(0, num, this._width, _height - num, 0, 0);
-					this.InvalidateCells(0, _height - num, this._width, num);
+					MoveViewArea(0, delta, this._width, _height - delta, 0, 0);
+					this.InvalidateCells(0, _height - delta, this._width, delta);
 				}
 				else
 				{
-					this.MoveViewArea(0, 0, this._width, _height + num, 0, -num);
-					this.InvalidateCells(0, 0, this._width, -num);
+					this.MoveViewArea(0, 0, this._width, _height + delta, 0, -delta);
+					this.InvalidateCells(0, 0, this._width, -delta);
 				}
 				this.RenderChanges();
 			}
@@ -1503,9 +1503,9 @@ namespace Rebex.TerminalEmulation
 
 
 						// switch to new buffer
-						TerminalCell[] temp2 = _cells;
+						TerminalCell[] temp = _cells;
 						_cells = _cellsBack;
-						_cellsBack = temp2;
+						_cellsBack = temp;
 
 						_activeBuffer = bufferType;
 
@@ -2082,9 +2082,9 @@ namespace Rebex.TerminalEmulation
 							else if (xpos >= startSelection && xpos < endSelection)
 							{
 								// swap colors
-								int temp2 = foreColor;
+								int temp = foreColor;
 								foreColor = backColor;
-								backColor = temp2;
+								backColor = temp;
 
 								if (foreColor == backColor)
 									backColor = 7;
