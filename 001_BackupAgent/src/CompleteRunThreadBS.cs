@@ -1159,7 +1159,7 @@ namespace BackupAgent
             // add source directories (and their drives) to a unique list
             for( int i = 0; i < settings.SourceDirLength(); i++ )
             {
-                string str = (string)settings.GetSourceDir(i).Substring(0,2);
+                string str = settings.GetSourceDir(i).Substring(0,2);
                 str.ToUpper();
                 if( Util.driveCol.Contains( str ) == false )
                 {
@@ -1357,9 +1357,9 @@ namespace BackupAgent
             directoryHandler.FileTotal = lastRunObj.Filecount[curSrcCount] - lastRunObj.Excludecount[curSrcCount];
         
             // total should be 80 (%) - 10 spent on pre-counting - 10 spent 
-            double tempTotalPercent = totalFiles == 0 ? 0 : ( (double)(directoryHandler.FileTotal) / (double)(totalFiles) * 100.0 * 0.8 );
-            double percentBackup = tempTotalPercent * 0.5;
-            double percentCount  = tempTotalPercent * 0.5;
+            double tempTotalPercent = totalFiles == 0 ? 0 : ( (double)(directoryHandler.FileTotal) / (double)(totalFiles) * 100.0 * @global.PERCENT_FILE_TRANSFER );
+            double percentBackup = tempTotalPercent * @global.PERCENT_SENDING_PART;
+            double percentCount  = tempTotalPercent * @global.PERCENT_COUNTING_PART;
             directoryHandler.PercentageOfOverallTotal = (int)percentBackup;
         
             DirectoryTraverser dt = new DirectoryTraverser( directoryHandler );

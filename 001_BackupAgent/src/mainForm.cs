@@ -1941,8 +1941,8 @@ namespace BackupAgent
                     DateTime now = DateTime.Now;
                     TimeSpan ts = now.Subtract(t);
                     int diff = 0;
-                    diff += (int)(ts.Days) * 24 * 60;
-                    diff += (int)(ts.Hours) * 60 + (int)(ts.Minutes);
+                    diff += ts.Days * 24 * 60;
+                    diff += ts.Hours * 60 + ts.Minutes;
 
                     int minutesLeft = settingsGlobal.Frequency - diff;
                     if (minutesLeft > 0)
