@@ -30,14 +30,14 @@ namespace BackupAgent
             Traverse(path, logger, settings, client, includes, lastRunObj, dirEntry, dirInfo);
         }
 
-        private void Traverse(string dirInfo, Logger logger, Settings settings, SftpConnection client, string[] includes, LastRun lastRunObj, int dirEntry, DirectoryInfo sourceTree)
+        private void Traverse(string dirPath, Logger logger, Settings settings, SftpConnection client, string[] includes, LastRun lastRunObj, int dirEntry, DirectoryInfo sourceTree)
         {
             volumeShadow.checkRunAndEndVSS(logger);
 
 
             try
             {
-                DirectoryInfo test = new DirectoryInfo(volumeShadow.mapLocalToVssPath(dirInfo));
+                DirectoryInfo test = new DirectoryInfo(volumeShadow.mapLocalToVssPath(dirPath));
             }
             catch (Exception e)
             {
@@ -46,11 +46,11 @@ namespace BackupAgent
                 return;
             }
 
-            visitor.EnterDirectory(new DirectoryInfo(dirInfo), logger, settings, client, includes, sourceTree);
-            String[] files = null;
+            visitor.EnterDirectory(new DirectoryInfo(dirPath), logger, settings, client, includes, sourceTree);
+            String[] subdirs = null;
             try
             {
-               files = Directory.GetDirectories(volumeShadow.mapLocalToVssPath(dirInfo));  
+               subdirs = Directory.GetDirectories(volumeShadow.mapLocalToVssPath(dirPath));  
             }
             catch(UnauthorizedAccessException uex)
             {
@@ -59,25 +59,25 @@ namespace BackupAgent
                 return;
             }
             
-            foreach (string file in files)
+            foreach (string subdir in subdirs)
             {
-                string path = volumeShadow.mapVssToLocalPath(file);
+                string path = volumeShadow.mapVssToLocalPath(subdir);
                
                   volumeShadow.checkRunAndEndVSS(logger);
 
                 //Detect reparse points and exclude them
-                DirectoryInfo dir1 = new DirectoryInfo(volumeShadow.mapLocalToVssPath(file));
-                if ((dir1.Attributes & FileAttributes.ReparsePoint) != FileAttributes.ReparsePoint)
+                DirectoryInfo subdirInfo = new DirectoryInfo(volumeShadow.mapLocalToVssPath(subdir));
+                if ((subdirInfo.Attributes & FileAttributes.ReparsePoint) != FileAttributes.ReparsePoint)
                 {                              
                     Traverse(path, logger, settings, client, includes, lastRunObj, dirEntry, sourceTree);                    
                       volumeShadow.checkRunAndEndVSS(logger);
                 }
             }
-            String[] files2 = null;
+            String[] files = null;
             
             try
             {
-                files2 = Directory.GetFiles(volumeShadow.mapLocalToVssPath(dirInfo));
+                files = Directory.GetFiles(volumeShadow.mapLocalToVssPath(dirPath));
             }
             catch(UnauthorizedAccessException uex)
             {
@@ -86,7 +86,7 @@ namespace BackupAgent
                 return;
             }
 
-            foreach (string file in files2)
+            foreach (string file in files)
             {
                 try
                 {

@@ -35,15 +35,15 @@ namespace BackupAgent
             excluded = 0;
         }
 
-        public void CountFiles(string dirInfo, bool inExcludedDir, string[] includes, Logger logger)
+        public void CountFiles(string dirPath, bool inExcludedDir, string[] includes, Logger logger)
         {
-            String[] files = null;
+            String[] subdirs = null;
             
             volumeShadow.checkRunAndEndVSS(logger);
              
             try
             {
-                files = Directory.GetDirectories(dirInfo);
+                subdirs = Directory.GetDirectories(dirPath);
             }
             catch (Exception uex)
             {
@@ -54,25 +54,25 @@ namespace BackupAgent
 
              
             volumeShadow.checkRunAndEndVSS(logger);
-            foreach (string file in files)
+            foreach (string subdir in subdirs)
             {
                  volumeShadow.checkRunAndEndVSS(logger);
                 //Detect reparse points and exclude them
-                DirectoryInfo dir1 = new DirectoryInfo(file);
-                if ((dir1.Attributes & FileAttributes.ReparsePoint) != FileAttributes.ReparsePoint)
+                DirectoryInfo subdirInfo = new DirectoryInfo(subdir);
+                if ((subdirInfo.Attributes & FileAttributes.ReparsePoint) != FileAttributes.ReparsePoint)
                 {
-                    CountFiles(file, false, includes, logger);
+                    CountFiles(subdir, false, includes, logger);
                 }
             }
 
             
             volumeShadow.checkRunAndEndVSS(logger);
 
-            String[] files2 = null;
+            String[] files = null;
             
             try
             {
-                files2 = Directory.GetFiles(dirInfo);
+                files = Directory.GetFiles(dirPath);
             }
             catch (Exception uex)
             {
@@ -81,7 +81,7 @@ namespace BackupAgent
                 return;
             }
 
-            foreach (string file in files2)
+            foreach (string file in files)
             {
                 count++;
 
