@@ -50,11 +50,11 @@ namespace BackupAgent
         //recursively remove the file & directories from remote that no longer exist locally
         public void cleanUpRemote(Logger logger, Settings settings, SftpConnection client, string sourceTree)
         {
-            IDictionaryEnumerator enumerator2 = SftpConnection.allFiles.GetEnumerator();
+            IDictionaryEnumerator fileEnumerator = SftpConnection.allFiles.GetEnumerator();
             
-            while (enumerator2.MoveNext())
+            while (fileEnumerator.MoveNext())
             {
-                string pathString = (string)enumerator2.Key;
+                string pathString = (string)fileEnumerator.Key;
                 string localPath = sourceTree + "/" + pathString;                
                 
                 if (!File.Exists(localPath)) {
@@ -73,11 +73,11 @@ namespace BackupAgent
                 }
             }
 
-            IDictionaryEnumerator enumerator3 = SftpConnection.existingDirectories.GetEnumerator();
+            IDictionaryEnumerator directoryEnumerator = SftpConnection.existingDirectories.GetEnumerator();
 
-            while (enumerator3.MoveNext())
+            while (directoryEnumerator.MoveNext())
             {
-                string pathString = (string)enumerator3.Key;
+                string pathString = (string)directoryEnumerator.Key;
                 string localPath = sourceTree + "/" + pathString;
 
                 if (!Directory.Exists(localPath)) {
@@ -365,18 +365,18 @@ namespace BackupAgent
                 for (int i = 0; i <= 3; )
                 {
                     volumeShadow.checkRunAndEndVSS(logger);
-                    ExecReturnVal ret1 = Util.DeltaBlockUpload(rsyncExe, rsyncParam, gpgExec.DirectoryName, "<key-passphrase>", keyLocation, SftpConnection.ProxyUsername, SftpConnection.ProxyPassword, logger);
+                    ExecReturnVal uploadResult = Util.DeltaBlockUpload(rsyncExe, rsyncParam, gpgExec.DirectoryName, "<key-passphrase>", keyLocation, SftpConnection.ProxyUsername, SftpConnection.ProxyPassword, logger);
                     i++;
 
-                    if (ret1.ret == 0)
+                    if (uploadResult.ret == 0)
                     {
                         break;
                     }
                     else
                     {
                         logger.LogIt("There was an error uploading the file");
-                        if (ret1.output.Length > 1) { logger.LogIt(ret1.output); }
-                        if (ret1.error.Length > 1) { logger.LogIt(ret1.error); }
+                        if (uploadResult.output.Length > 1) { logger.LogIt(uploadResult.output); }
+                        if (uploadResult.error.Length > 1) { logger.LogIt(uploadResult.error); }
 
                         if (i < 3)
                         {

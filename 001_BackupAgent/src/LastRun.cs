@@ -130,8 +130,8 @@ namespace BackupAgent
 		public void AddPostCountData(int i, int count, string sourceDir)
 		{
 			serverfilecount[i] = count;
-			int b = filecount[i] - excludecount[i];
-			if (b != count)
+			int toBackup = filecount[i] - excludecount[i];
+			if (toBackup != count)
 			{
 				Col[i] = 1;
 			}
@@ -143,7 +143,7 @@ namespace BackupAgent
 			dirb[i] =
 				"Total files in area (" + filecount[i] +
 				"), to exclude (" + excludecount[i] +
-				"), to backup (" + b + "). Files backed up on server (" +
+				"), to backup (" + toBackup + "). Files backed up on server (" +
 				serverfilecount[i] + ")";
 		}
 

@@ -91,14 +91,14 @@ namespace BackupAgent
                 try
                 {
                     DateTime date = new DateTime(1970, 1, 1);
-                    string s2 = split[2];
-                    int int2 = 0;
-                    if (s2.Contains("."))
+                    string secondsText = split[2];
+                    int seconds = 0;
+                    if (secondsText.Contains("."))
                     {
-                        s2 = s2.Split('.')[0];
+                        secondsText = secondsText.Split('.')[0];
                     }
-                    int2 = int.Parse(s2);
-                    date = date.AddSeconds(int2);
+                    seconds = int.Parse(secondsText);
+                    date = date.AddSeconds(seconds);
                     if (split[1] == "d")
                     {
                         existingDirectories.Add(split[0], date);
