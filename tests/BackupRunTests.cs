@@ -188,6 +188,8 @@ namespace BackupAgent.Tests
             s.Throttle = 1;
             using (mainForm form = Start(s))
             {
+                // shown as Program.Main shows it (minimised to the tray), so the run's thread waits for the window's thread to update it
+                form.Show();
                 Click(form, "buttonCompleteRun");
                 while (Util.rsync == null && Agent.Field<Thread>(form, "crThread").IsAlive) { Application.DoEvents(); Thread.Sleep(20); }
                 Click(form, "buttonStop");
@@ -212,6 +214,7 @@ namespace BackupAgent.Tests
             string[] before = GpgProcesses();
             using (mainForm form = Start(NewSettings("run-crypt", Settings.TransferMethod.FileUpload, dir)))
             {
+                form.Show();
                 Click(form, "buttonCompleteRun");
                 // Stop once gpg has written a part of big.doc's encrypted copy, as a user would while it encrypts
                 while (Directory.GetFiles(Agent.Dir, "big.doc.bstmp.*").Sum(f => new FileInfo(f).Length) < 90000000 && Agent.Field<Thread>(form, "crThread").IsAlive) { Application.DoEvents(); Thread.Sleep(20); }

@@ -812,6 +812,8 @@ namespace BackupAgent
             }
             catch (Exception e)
             {
+                try
+                {
                     object[] theArguments = new object[] { this, EventArgs.Empty };
 
                     ReadStopFlag();
@@ -885,6 +887,11 @@ namespace BackupAgent
 
                     // update the output area with last run information
                     lastRunObj.ToDisplay();
+                }
+                catch (ThreadInterruptedException)
+                {
+                    // Stop (Util.TerminateProcess) interrupts this thread after its subprocess has ended it, while it ends the run here
+                }
             }
 
         }
